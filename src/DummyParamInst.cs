@@ -1,0 +1,32 @@
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.DeviceObject;
+
+namespace PELTELOR.ElreVia.Trace
+{
+    /// <summary>
+    /// Stands for a parameter that has only a name; every ParamInst member except the visible name
+    /// keeps its default value.
+    /// </summary>
+    public class DummyParamInst : ParamInst
+    {
+
+        internal DummyParamInst(string stParameterName, TypeClass tcBestFittingType)
+        {
+            _stParameterName = stParameterName;
+            _tcBestFittingType = tcBestFittingType;
+        }
+
+        /// <summary>
+        /// Gives back the stored name as it is, without going through PH.
+        /// </summary>
+        internal override string GetVisibleName()
+        {
+            return _stParameterName;
+        }
+
+        #region variables
+        private readonly string _stParameterName;
+        private readonly TypeClass _tcBestFittingType;
+        #endregion
+    }
+}

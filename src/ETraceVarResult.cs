@@ -1,0 +1,25 @@
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Project;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.TaskConfigurationTrace;
+using PELTELOR.ElreVia.Online;
+using PELTELOR.ElreVia.TargetSettings;
+using PELTELOR.ElreVia.Core.Objects;
+
+namespace PELTELOR.ElreVia.Trace
+{
+	/// <summary>
+	/// Outcome of checking whether an expression can be traced.
+	/// </summary>
+	internal enum ETraceVarResult
+	{
+		OK,
+		MonitoringNotSupportedByDevice,
+		InvalidExpression,
+		MonitoringAttributeMissing,
+		ParameterNotFound,
+		InvalidParameter,
+		InvalidParameterType,
+		ComplexBitAccessNotSupported
+	}
+}
