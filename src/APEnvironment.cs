@@ -18,7 +18,6 @@ using PELTELOR.ElreVia.ProjectCompare;
 using PELTELOR.ElreVia.OnlineUI;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.ObjectManagerUtilities;
-using ELREVIA.TraceOnlineCommunication;
 
 namespace PELTELOR.ElreVia.Trace
 {

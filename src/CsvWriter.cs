@@ -12,7 +12,6 @@ using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.LanguageModelUtilities;
 using PELTELOR.ElreVia.Trace.Configuration.Common;
-using PELTELOR.ElreVia.Trace.Configuration.SaveLoad;
 using PELTELOR.ElreVia.TraceEditor;
 using PELTELOR.ElreVia.Utilities;
 

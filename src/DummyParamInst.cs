@@ -17,6 +17,14 @@ namespace PELTELOR.ElreVia.Trace
         }
 
         /// <summary>
+        /// The best-fitting type stands in for the type of the unknown parameter.
+        /// </summary>
+        internal override string GetTypeString()
+        {
+            return _tcBestFittingType.ToString();
+        }
+
+        /// <summary>
         /// Gives back the stored name as it is, without going through PH.
         /// </summary>
         internal override string GetVisibleName()

@@ -1,9 +1,6 @@
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Project;
 using System.Windows.Forms;
-using PELTELOR.ElreVia.TaskConfigurationTrace;
-using PELTELOR.ElreVia.Online;
-using PELTELOR.ElreVia.TargetSettings;
 using PELTELOR.ElreVia.Core.Objects;
 
 namespace PELTELOR.ElreVia.Trace

@@ -1,13 +1,10 @@
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Online;
-using PELTELOR.ElreVia.Core.Utilities;
-using PELTELOR.ElreVia.TargetSettings;
 using PELTELOR.ElreVia.Trace.SignalPane;
 using PELTELOR.ElreVia.TraceObject;
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using PELTELOR.ElreVia.Online.UI;
 using PELTELOR.ElreVia.LanguageModelUtilities;
 using System.Linq;
 using System.Threading.Tasks;
@@ -17,12 +14,12 @@ namespace PELTELOR.ElreVia.Trace
     static class ExtensionMethods
     {
         /// <summary>
-        /// Thin forwarder so callers can await the read; ConfigureAwait(false) means the
-        /// continuation is not tied back to the UI thread.
+        /// Runs the device read on a worker thread so callers can await it; ConfigureAwait(false)
+        /// means the continuation is not tied back to the UI thread.
         /// </summary>
         public static async Task<bool> ReadPacketAsync(this IDeviceTraceManager6 traceMgr, ITraceRecord6 record, ulong ulPacketTimeStamp)
         {
-            return await traceMgr.ReadPacketAsync(record, ulPacketTimeStamp).ConfigureAwait(false);
+            return await Task.Run(() => traceMgr.ReadPacket3(record, ulPacketTimeStamp)).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Diagnostics;
 using PELTELOR.ElreVia.Core.Online;
-using PELTELOR.ElreVia.Commands;
-using PELTELOR.ElreVia.MessageStorage;
-using PELTELOR.ElreVia.EngineWin;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
@@ -303,6 +300,14 @@ namespace PELTELOR.ElreVia.Trace
 			int nIndex = ip == InputPosition.Variable ? iVar + 1 : 0;
 			// This assumes (int)ip is below 100, or it overlaps the variable index.
 			return (long)sOffset << 32 | 100 * nIndex + (int)ip;
+		}
+
+		/// <summary>
+		/// s. Pos(ip, iVar, short) mit sOffset = 0
+		/// </summary>
+		public static long Pos(InputPosition ip, int iVar)
+		{
+			return Helper.Pos(ip, iVar, 0);
 		}
 
 		/// <summary>

@@ -2,7 +2,7 @@ using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.OnlineHelp;
 using PELTELOR.ElreVia.TraceEditor;
-using Plotter;
+using static PELTELOR.ElreVia.Trace.Plotter;
 
 namespace PELTELOR.ElreVia.Trace
 {

@@ -9,6 +9,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration
         Undefined,
         TraceRecord,
         Diagrams,
+        Variables,
         AddVariable,
         DeleteVariable,
         AddNewVariable,

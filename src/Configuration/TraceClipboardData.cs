@@ -1,6 +1,5 @@
 using System.Collections;
 
-using TraceConfigInterface;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Components;

@@ -10,8 +10,6 @@ using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Online;
-using PELTELOR.ElreVia.Core.TraceMgr;
-using PELTELOR.ElreVia.Online;
 using PELTELOR.ElreVia.Trace.Configuration.Appearance;
 using PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis;
 using PELTELOR.ElreVia.Trace.Configuration.Common;

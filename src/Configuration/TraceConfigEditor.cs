@@ -1,7 +1,6 @@
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Utilities;
 using PELTELOR.ElreVia.Controls.Controls;
-using PELTELOR.ElreVia.Controls.Collections;
 
 using PELTELOR.ElreVia.Trace.Configuration.TableModel;
 using PELTELOR.ElreVia.Trace.Configuration.Common;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using TraceConfigInterface;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.ObjectManagerUtilities;
@@ -9,7 +8,6 @@ using PELTELOR.ElreVia.TraceEditor;
 using PELTELOR.ElreVia.TraceObject;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.TaskConfig;
-using PELTELOR.ElreVia.Core.OnlineUI;
 using PELTELOR.ElreVia.Core.LanguageModel;
 
 namespace PELTELOR.ElreVia.Trace.CoreLoad

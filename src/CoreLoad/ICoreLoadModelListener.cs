@@ -1,4 +1,3 @@
-using TraceConfigInterface;
 using PELTELOR.ElreVia.TraceEditor;
 
 namespace PELTELOR.ElreVia.Trace.CoreLoad

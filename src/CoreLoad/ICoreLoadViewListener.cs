@@ -1,6 +1,5 @@
 using System;
 
-using TraceConfigInterface;
 using PELTELOR.ElreVia.TraceEditor;
 
 namespace PELTELOR.ElreVia.Trace.CoreLoad

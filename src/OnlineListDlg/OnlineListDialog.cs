@@ -8,7 +8,6 @@ using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.OnlineHelp;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.DeviceObject;
-using PELTELOR.ElreVia.Trace.Lib;
 using PELTELOR.ElreVia.Trace.Obsolete;
 using PELTELOR.ElreVia.Trace.Obsolete.TableModel;
 using PELTELOR.ElreVia.TraceObject;

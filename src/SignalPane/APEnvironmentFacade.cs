@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.DeviceObject;
-using PELTELOR.ElreVia.Trace.Lib;
 using PELTELOR.ElreVia.Trace.Obsolete.TableModel;
 using PELTELOR.ElreVia.TraceObject;
 

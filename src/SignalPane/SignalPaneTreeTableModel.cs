@@ -3,23 +3,18 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
-using PELTELOR.ElreVia.Controls;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Options;
-using PELTELOR.ElreVia.Core.VariableStorage;
-using PELTELOR.ElreVia.Trace.Print;
 
 using PELTELOR.ElreVia.Trace;
 using PELTELOR.ElreVia.Utilities;
-using PELTELOR.ElreVia.UtilityInterfaces;
 using PELTELOR.ElreVia.DeviceObject;
 using PELTELOR.ElreVia.TraceObject;
 using PELTELOR.ElreVia.LanguageModelUtilities;
-using PELTELOR.ElreVia.Engine.ApplicationObject;
 
 namespace PELTELOR.ElreVia.Trace.SignalPane {
 	/// <summary>

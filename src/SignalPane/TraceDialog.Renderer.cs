@@ -8,7 +8,6 @@ using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.LanguageModelUtilities;
 using PELTELOR.ElreVia.TraceObject;
-using PELTELOR.ElreVia.UtilityObject.FPlotControl;
 using PELTELOR.ElreVia.Utilities;
 
 namespace PELTELOR.ElreVia.Trace.SignalPane

@@ -3,13 +3,8 @@ using System.Diagnostics;
 using System.Drawing;
 
 using PELTELOR.ElreVia.Core.Components;
-using PELTELOR.ElreVia.Core.Logging;
-using PELTELOR.ElreVia.Core.Utilities;
 using PELTELOR.ElreVia.Core.Options;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Core.Storage;
-using PELTELOR.ElreVia.Engine.ApplicationObject;
-using PELTELOR.ElreVia.Engine;
 using PELTELOR.ElreVia.Core;
 
 // ReSharper disable once CheckNamespace

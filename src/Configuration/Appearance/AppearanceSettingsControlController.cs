@@ -72,7 +72,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance
 			// values are saved back unchanged.
 			CopyTo(_diagramSettingsWorkingCopy, diagDef);
 			APEnvironment.CreateTraceDefaultConfiguration().SetDefaultAppearance(appsetDef);
-			APEnvironment.MessageService.Information(PELTELOR.ElreVia.Trace.Configuration.Strings.AppearanceSavedAsDefault, string.Empty);
+			APEnvironment.MessageService.Information(PELTELOR.ElreVia.Trace.Strings.AppearanceSavedAsDefault, string.Empty);
 		}
 
 		private void UpdatePreview()

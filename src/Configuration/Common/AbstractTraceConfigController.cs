@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
-using PELTELOR.ElreVia.Engine;
 using PELTELOR.ElreVia.InputAssistant;
 using PELTELOR.ElreVia.LanguageModelManager.InternalInterfaces;
 using PELTELOR.ElreVia.LanguageModelUtilities;

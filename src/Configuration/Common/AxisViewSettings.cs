@@ -1,4 +1,4 @@
-namespace PELTELOR.ElreVia.Trace.Configuration.Common
+namespace PELTELOR.ElreVia.Trace.Configuration.Appearance
 {
 	using PELTELOR.ElreVia.TraceObject;
 	/// <summary>

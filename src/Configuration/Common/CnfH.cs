@@ -10,7 +10,7 @@ using PELTELOR.ElreVia.Utilities;
 
 using PELTELOR.ElreVia.TraceObject;
 
-namespace PELTELOR.ElreVia.Trace.Configuration.Common
+namespace PELTELOR.ElreVia.Trace.Configuration.Appearance
 {
 	/// <summary>
 	/// Converts trace axis, diagram and font settings into plot configuration, and formats axis

@@ -123,7 +123,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 			}
 			return icon;
 		}		
-		internal static ELineType ConvertToLineType(int iGraphType)
+		internal static ELineType ConvertToLineType(this int iGraphType)
 		{
 			ELineType eResult = ELineType.None;
 			switch(iGraphType)
@@ -149,7 +149,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 			}
 			return eResult;
 		}
-		internal static EPointType ConvertToPointType(int iGraphType)
+		internal static EPointType ConvertToPointType(this int iGraphType)
 		{
 			EPointType eResult = EPointType.None;
 			switch(iGraphType)
@@ -350,7 +350,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 			var axisSettings = APEnvironment.CreateAxisSettings();
 			
 			axisSettings.Mode = EAxisScaleMode.Fixed;		
-			if(EAxis.Horizontal == eForWhichAxis)
+			if(EAxis.TimeAxis == eForWhichAxis)
 			{				
 				axisSettings.MinVal = 0;
 				axisSettings.MaxVal = 10000;
@@ -379,7 +379,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 			axisSettings.TickMarkFixedDistance = 1;
 			// The horizontal tick distance of 1000 gives ten intervals over the default 0..10000
 			// range. Other axes use 1, which gives 24 intervals over -12..12.
-			if(EAxis.Horizontal == eForWhichAxis)
+			if(EAxis.TimeAxis == eForWhichAxis)
 			{
 				axisSettings.TickMarkFixedDistance = 1000;
 			}
@@ -397,7 +397,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 			return (global::System.Text.Encoding.UTF8.GetByteCount(st) == st.Length);
 		}
 		
-		internal static bool ContainsIdentifierOnlyValidCharacters(string st)
+		internal static bool ContainsIdentifierOnlyValidCharacters(this string st)
 		{
 			if(true == IsASCII(st))
 			{

@@ -8,7 +8,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 	/// Controller and registerer for ITraceVariableColorPalette.
 	/// </summary>
 	[TypeGuid("3A1D15C2-8C68-4D54-B226-26AD743C7854")]
-	public class VariableColorPalette : TraceEditor.ITraceVariableColorPalette
+	public class VariableColorPalette : PELTELOR.ElreVia.TraceEditor.ITraceVariableColorPalette
 	{
 		/// <summary>
 		/// Get a random color of the color palette.<br></br>

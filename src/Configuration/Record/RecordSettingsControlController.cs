@@ -8,7 +8,6 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
   using PELTELOR.ElreVia.Core.LanguageModel;
   using PELTELOR.ElreVia.Core.Objects;
   using PELTELOR.ElreVia.Core.Online;
-  using PELTELOR.ElreVia.Core.Param;
   using PELTELOR.ElreVia.IECTextEditor;
   using PELTELOR.ElreVia.InputAssistant;
   using PELTELOR.ElreVia.LanguageModelUtilities;
@@ -52,12 +51,37 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
     #region Ctor
 
     internal RecordSettingsControlController(IRecordSettingsControlModelListener recordSettingsControlModelListener,
-      int iProjectHandle, Guid gdApplication, IMetaObject moTrace, ITraceEditor traceEditor, int iRefreshRateMillis)
+      int iProjectHandle, Guid gdApplication, IMetaObject moTrace, ITraceSettings traceSettings, ITraceEditor traceEditor,
+      int iRefreshRateMillis, IInputAssistantCategory paramInputCategory)
       : base(iProjectHandle, gdApplication, traceEditor)
     {
       _recordSettingsControlModelListener = recordSettingsControlModelListener;
+      _traceSettings = traceSettings;
       _iRefreshRateMillis = iRefreshRateMillis;
       _moTrace = moTrace;
+
+      _recordSettingsControlModelListener.ShowTriggerEdges(new[] { TriggerEdge.Positive, TriggerEdge.Negative, TriggerEdge.Both });
+
+      // As for trace variables, the parameter category is offered for the trigger only when the
+      // trace manager is used.
+      var bIsTraceManagerUsed = IsTraceManagerUsed;
+      var catTriggerVariable = CreateVarInputCategory(Strings.TraceTriggersCategory,
+        s_PrimitiveTypeClasses, OnInputAssistantVariable, out _bAllowPointerForTriggerVariable);
+      _inputAssistantCategoriesTriggerVariable = bIsTraceManagerUsed
+        ? new IInputAssistantCategory[] { catTriggerVariable, paramInputCategory }
+        : new IInputAssistantCategory[] { catTriggerVariable };
+      _intellisenseCategoriesTriggerVariable = new IInputAssistantCategory[] { catTriggerVariable };
+      _intellisenseCategoriesTriggerParameters = bIsTraceManagerUsed
+        ? new IInputAssistantCategory[] { paramInputCategory }
+        : Array.Empty<IInputAssistantCategory>();
+
+      _inputAssistantCategoriesTriggerLevelVariable = new IInputAssistantCategory[] { CreateVarInputCategory(Strings.TraceTriggerLevelCategory,
+        s_PrimitiveTypeClasses, OnInputAssistantVariable, out _bAllowPointerForTriggerLevelVariable) };
+      _intellisenseCategoriesTriggerLevelVariable = _inputAssistantCategoriesTriggerLevelVariable;
+
+      // A record condition must be BOOL, so only BOOL variables are offered.
+      _inputAssistantCategoriesRecordCondition = new IInputAssistantCategory[] { CreateVarInputCategory(Strings.TraceConditionCategory,
+        s_AllowedConditionTypeClasses, OnInputAssistantVariable, out _bAllowPointerForConditionVariable) };
     }
 
     #endregion
@@ -438,7 +462,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
     /// <param name="stVariable">The modified record condition.</param>
     public void RecordConditionChanged(string stVariable)
     {
-      _traceRecordWorkingCopy.RecordCondition = stVariable;
+      _traceRecordWorkingCopy.stCondition = stVariable;
       _recordSettingsControlModelListener.ShowRecordCondition(stVariable);
       CheckCondition();
     }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Layout;
-using PELTELOR.ElreVia.Controls;
 using PELTELOR.ElreVia.IECTextEditor;
 using PELTELOR.ElreVia.InputAssistant;
 using PELTELOR.ElreVia.Trace.Configuration.Common;

@@ -10,9 +10,7 @@ using PELTELOR.ElreVia.IECTextEditor;
 using PELTELOR.ElreVia.InputAssistant;
 using PELTELOR.ElreVia.ObjectManager;
 using PELTELOR.ElreVia.Trace.Configuration.Common;
-using PELTELOR.ElreVia.Trace.Configuration.DeviceTrace.Parameters;
 using PELTELOR.ElreVia.Trace.Configuration.TableModel;
-using PELTELOR.ElreVia.Trace.Configuration.Variable.Properties;
 using PELTELOR.ElreVia.TraceEditor;
 using PELTELOR.ElreVia.TraceObject;
 
@@ -75,7 +73,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Variable
 
 
             _inputAssistantCategories = new IInputAssistantCategory[iCategoriesCount];
-            _inputAssistantCategories[0] = CreateVarInputCategory(Properties.Strings.TraceVariablesCategory, 
+            _inputAssistantCategories[0] = CreateVarInputCategory(Strings.TraceVariablesCategory, 
                 s_PrimitiveTypeClasses, OnInputAssistantVariable, out _bAllowPointerForVariable);
             if (bIsTraceManagerUsed)
                 _inputAssistantCategories[1] = paramInputCategory;
@@ -108,7 +106,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Variable
             // signal kind is reported.
             if (!stVariable.ContainsIdentifierOnlyValidCharacters())
             {
-                _variableSettingsControlModelListener.ShowError(EditorPosition.Variable, EKindOfError.NonASCIICharacters, Properties.Strings.Err_NonASCIICharacters);
+                _variableSettingsControlModelListener.ShowError(EditorPosition.Variable, EKindOfError.NonASCIICharacters, Strings.Err_NonASCIICharacters);
                 return false;
             }
             Boolean bIsTraceManagerParam = _aPEnvironmentFacade.ParameterExists(stVariable);
@@ -142,7 +140,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Variable
             {
                 if (!bIsTraceManagerParam)
                 {
-                    stMessage = String.IsNullOrEmpty(stVariable) ? Properties.Strings.PleaseEnterParameter : Properties.Strings.UnknownTraceParameter;
+                    stMessage = String.IsNullOrEmpty(stVariable) ? Strings.PleaseEnterParameter : Strings.UnknownTraceParameter;
                     eKindOfError = EKindOfError.UnknownTraceParameter;
                 }
             }
@@ -173,7 +171,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Variable
             {
                 if (!traceVariableFilter.IsVariableTraceable(stVariable, out stMessageFromTraceVariableFilter))
                 {
-                    stMessage = String.IsNullOrEmpty(stMessageFromTraceVariableFilter) ? Properties.Strings.NotATraceVariable : stMessageFromTraceVariableFilter;
+                    stMessage = String.IsNullOrEmpty(stMessageFromTraceVariableFilter) ? Strings.NotATraceVariable : stMessageFromTraceVariableFilter;
                     eKindOfError = String.IsNullOrEmpty(stMessageFromTraceVariableFilter) ? EKindOfError.NotATraceVariable : EKindOfError.OptionalError;
                     break;
                 }
@@ -484,13 +482,13 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Variable
             // single call.
             if (bConversionErrorInMinLimit | bConversionErrorInMaxLimit)
             {
-                _variableSettingsControlModelListener.ShowError(eEditorPositionForErrorMessage, EKindOfError.NumericValueExpected, Properties.Strings.NumericValueExpected);
+                _variableSettingsControlModelListener.ShowError(eEditorPositionForErrorMessage, EKindOfError.NumericValueExpected, Strings.NumericValueExpected);
                 fVal = 0;
                 bOk = false;
             }
             else if (fLowerLimit > fUpperLimit)
             {
-                _variableSettingsControlModelListener.ShowError(eEditorPositionForErrorMessage, EKindOfError.LowerLimitGTUpperLimit, Properties.Strings.LowerLimitGTUpperLimit);
+                _variableSettingsControlModelListener.ShowError(eEditorPositionForErrorMessage, EKindOfError.LowerLimitGTUpperLimit, Strings.LowerLimitGTUpperLimit);
                 fVal = 0;
                 bOk = false;
             }

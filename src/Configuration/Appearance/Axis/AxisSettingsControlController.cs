@@ -80,7 +80,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
             _axisSettingsControlModelListener.SetEnabled(EditorPosition.GridColor, _axisSettingsWorkingCopy.DrawGrid);
             // A fresh Font is built from the stored name, size and style flags so the view gets a
             // drawing font rather than the stored description.
-            Font font = new Font(_axisSettingsWorkingCopy.Font.Name, _axisSettingsWorkingCopy.Font.Size, CnfH.GetStyleFlags(_axisSettingsWorkingCopy.Font));
+            Font font = new Font(_axisSettingsWorkingCopy.Font.Name, _axisSettingsWorkingCopy.Font.Size, (FontStyle)CnfH.GetStyleFlags(_axisSettingsWorkingCopy.Font));
             int iArgb = _axisSettingsWorkingCopy.GridColor.ToArgb();
             _axisSettingsControlModelListener.ShowGridColor(System.Drawing.Color.FromArgb(iArgb));
             _axisSettingsControlModelListener.ShowDescription(_axisSettingsWorkingCopy.DrawDescription);

@@ -2,20 +2,20 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using _3S.ElreVia;
-using _3S.ElreVia.Controls.Common;
-using _3S.ElreVia.Core.Commands;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.Online;
-using _3S.ElreVia.Core.OnlineHelp;
-using _3S.ElreVia.Core.Views;
-using _3S.ElreVia.Trace.OnlineListDlg;
-using _3S.ElreVia.TraceEditor;
-using ICommand = _3S.ElreVia.Core.Commands.ICommand;
+using PELTELOR.ElreVia;
+using PELTELOR.ElreVia.Controls.Common;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Online;
+using PELTELOR.ElreVia.Core.OnlineHelp;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.Trace.OnlineListDlg;
+using PELTELOR.ElreVia.TraceEditor;
+using ICommand = PELTELOR.ElreVia.Core.Commands.ICommand;
 
 
-namespace _3S.ElreVia.Trace
+namespace PELTELOR.ElreVia.Trace
 {
     #region save trace command
 
@@ -123,7 +123,7 @@ namespace _3S.ElreVia.Trace
             // An empty argument is the cancel marker from the dialog, so nothing is written.
             if (!string.IsNullOrEmpty(stFile))
             {
-                var activeTrace = (ITraceEditorController)this.ActiveTrace;
+                var activeTrace = (ITraceEditorController)ActiveTrace;
                 activeTrace?.SaveTrace(stFile);
             }
         }

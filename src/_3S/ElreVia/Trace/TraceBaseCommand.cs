@@ -1,11 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
-using _3S.ElreVia.TraceEditor;
-using ICommand = _3S.ElreVia.Core.Commands.ICommand;
-using _3S.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.TraceEditor;
+using ICommand = PELTELOR.ElreVia.Core.Commands.ICommand;
+using PELTELOR.ElreVia.Core.Commands;
 
-namespace _3S.ElreVia.Trace
+namespace PELTELOR.ElreVia.Trace
 {
     public abstract class TraceBaseCommand
     {
@@ -96,11 +96,11 @@ namespace _3S.ElreVia.Trace
 
         /// <summary>
         /// Resolves the name relative to the embedded resource prefix, for example
-        /// "StretchSmall.ico" becomes _3S.ElreVia.Trace.Resources.StretchSmall.ico.
+        /// "StretchSmall.ico" becomes PELTELOR.ElreVia.Trace.Resources.StretchSmall.ico.
         /// </summary>
         public static Icon LoadIcon(string stIconName)
         {
-            string stIconPath = "_3S.ElreVia.Trace.Resources.";
+            string stIconPath = "PELTELOR.ElreVia.Trace.Resources.";
             return APEnvironment.Engine.ResourceManager.GetIcon(typeof(TraceBaseCommand), stIconPath + stIconName);
         }
 

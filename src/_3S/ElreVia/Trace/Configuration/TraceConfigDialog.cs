@@ -1,14 +1,14 @@
-namespace _3S.ElreVia.Trace.Configuration
+namespace PELTELOR.ElreVia.Trace.Configuration
 {
     using System;
     using System.Drawing;
     using System.Windows.Forms;
     using System.Windows.Forms.Layout;
-    using _3S.ElreVia.Controls.Common;
-    using _3S.ElreVia.Core.Objects;
-    using _3S.ElreVia.Core.OnlineHelp;
-    using _3S.ElreVia.TraceObject;
-    using _3S.ElreVia.Trace.Configuration.Common;
+    using PELTELOR.ElreVia.Controls.Common;
+    using PELTELOR.ElreVia.Core.Objects;
+    using PELTELOR.ElreVia.Core.OnlineHelp;
+    using PELTELOR.ElreVia.TraceObject;
+    using PELTELOR.ElreVia.Trace.Configuration.Common;
 
     public class TraceConfigDialog : Form, IHasAssociatedOnlineHelpTopic
     {
@@ -70,7 +70,7 @@ namespace _3S.ElreVia.Trace.Configuration
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TraceConfigDialog));
             this._btCancel = new System.Windows.Forms.Button();
             this._btOk = new System.Windows.Forms.Button();
-            this._panelTraceConfigEditor = new _3S.ElreVia.Trace.Configuration.TraceConfigEditor();
+            this._panelTraceConfigEditor = new PELTELOR.ElreVia.Trace.Configuration.TraceConfigEditor();
             this.SuspendLayout();
             // 
             // _btCancel
