@@ -167,7 +167,7 @@ namespace PELTELOR.ElreVia.Ide
 		public IEnumerable<T> CreatePluginParts<T>()
 		{
 			return Plugin.GetTypes()
-				.Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.IsPublic && t.GetConstructor(Type.EmptyTypes) != null)
+				.Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
 				.Select(t => (T)Activator.CreateInstance(t));
 		}
 
