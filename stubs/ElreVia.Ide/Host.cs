@@ -123,7 +123,7 @@ namespace PELTELOR.ElreVia.Ide
 			ObjectManager.AddObject(ProjectHandle, ApplicationGuid, TaskConfigGuid, taskConfig, "Task Configuration", -1);
 			ObjectManager.AddObject(ProjectHandle, TaskConfigGuid, Guid.NewGuid(), mainTask, "MainTask", -1);
 			ObjectManager.AddObject(ProjectHandle, TaskConfigGuid, Guid.NewGuid(), fastTask, "FastTask", -1);
-			ObjectManager.AddObject(ProjectHandle, ApplicationGuid, TraceGuid, CreateSampleTrace(), "Trace", -1);
+			ObjectManager.AddObject(ProjectHandle, ApplicationGuid, TraceGuid, CreateSampleTrace("Trace"), "Trace", -1);
 			((IProject3)Engine.Projects.PrimaryProject).SetDirty(false);
 
 			Controller = new SimulatedController(app, new[] { mainTask, fastTask }, device);
@@ -134,10 +134,11 @@ namespace PELTELOR.ElreVia.Ide
 		/// A trace on MainTask of GVL.iCounter and GVL.rSine in one diagram, with the samples of
 		/// an earlier run (one second, every cycle) in its variables.
 		/// </summary>
-		static TraceObject.TraceObject CreateSampleTrace()
+		static TraceObject.TraceObject CreateSampleTrace(string stName)
 		{
 			var trace = new TraceObject.TraceObject();
 			var record = (TraceRecord)trace.Record;
+			record.stRecordName = stName;
 			record.stTaskName = "MainTask";
 			record.uiEveryNCycles = 1;
 			record.uiBufferEntries = 1000;

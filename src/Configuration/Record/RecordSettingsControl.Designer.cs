@@ -83,6 +83,8 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                     TextRenderer.MeasureText(control._btAdvancedSettings.Text, control._btAdvancedSettings.Font).Width + ScaleHorizontally(20));
 
                 int lCtrlLeft = lLeft + lTextWidth + lHorzDiff;	// controls left position
+                // the label column ends where an error icon left of a control begins
+                int lLabelWidth = lTextWidth - lHorzDiff;
                 int lCtrlRowDiff = lCtrlHeight + lVertDiff;		// controls row difference
 
                 // init var for all control position calculation
@@ -102,11 +104,11 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 // trigger signal combobox or label
                 if (control.IsShown(EditorPosition.ParameterSelection))
                 {
-                    SetBounds(control._cbTriggerSignal, lLeft, lTop, lTextWidth, lCtrlHeight);
+                    SetBounds(control._cbTriggerSignal, lLeft, lTop, lLabelWidth, lCtrlHeight);
                 }
                 else
                 {
-                    SetLabelBounds(control._labelTriggerVariable, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                    SetLabelBounds(control._labelTriggerVariable, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 }
 
                 // trigger variable panel and input assistant button
@@ -117,21 +119,21 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 lTop += lCtrlRowDiff;
 
                 // trigger edge
-                SetLabelBounds(control._labelTriggerEdge, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelTriggerEdge, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._cmbTriggerEdge, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
 
                 // move to next row
                 lTop += lCtrlRowDiff;
 
                 // post trigger samples
-                SetLabelBounds(control._labelPostTrigger, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelPostTrigger, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._textBoxPostTrigger, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
 
                 // move to next row
                 lTop += lCtrlRowDiff;
 
                 // trigger level panel and, if shown, its input assistant button
-                SetLabelBounds(control._labelTriggerLevel, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelTriggerLevel, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._panelTriggerLevel, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
                 SetBounds(control._btLauchInputAssistantTriggerLevel, lButtonLeft, lTop, lButtonWidth, lCtrlHeight);
 
@@ -145,14 +147,14 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 lTop = lCtrlTop;
 
                 // task
-                SetLabelBounds(control._labelTask, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelTask, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._cmbTask, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
 
                 // move to next row
                 lTop += lCtrlRowDiff;
 
                 // record condition panel and input assistant button
-                SetLabelBounds(control._labelRecordCondition, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelRecordCondition, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._panelRecordCondition, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
                 SetBounds(control._btLauchInputAssistantRecordCondition, lButtonLeft, lTop, lButtonWidth, lCtrlHeight);
 
@@ -160,7 +162,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 lTop += lCtrlRowDiff;
 
                 // comment
-                SetLabelBounds(control._labelComment, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelComment, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetBounds(control._textBoxComment, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
 
                 // move to next row
@@ -169,7 +171,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 // resolution
                 if (control.IsShown(EditorPosition.Resolution))
                 {
-                    SetLabelBounds(control._labelResolution, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                    SetLabelBounds(control._labelResolution, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                     SetBounds(control._cmbResolution, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight);
 
                     // move to next row
@@ -177,7 +179,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                 }
 
                 // buffer duration
-                SetLabelBounds(control._labelBufferDuration, lLeft, lTop, lTextWidth, lCtrlHeight, lTextHeight);
+                SetLabelBounds(control._labelBufferDuration, lLeft, lTop, lLabelWidth, lCtrlHeight, lTextHeight);
                 SetLabelBounds(control._labelBufferDurationValue, lCtrlLeft, lTop, lCtrlWidth, lCtrlHeight, lTextHeight);
 
                 // move to next row

@@ -14,9 +14,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 	{
 		/// <summary>The whole cell.</summary>
 		Cell,
-		/// <summary>The cell without its 1-pixel margin.</summary>
+		/// <summary>The cell without its 1-pixel margin, right of the tree indentation and expander.</summary>
 		Interior,
-		/// <summary>The interior right of the tree indentation and expander.</summary>
+		/// <summary>The area a cell's content is drawn in; the same as Interior.</summary>
 		Content,
 		/// <summary>The area the text is drawn in; the same as Content.</summary>
 		Text,
@@ -652,7 +652,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				return bounds;
 			}
 			bounds.Inflate(-1, -1);
-			if (portion != CellBoundsPortion.Interior && nColumnIndex == 0)
+			if (nColumnIndex == 0)
 			{
 				int nIndent = GetContentIndent(node);
 				bounds.X += nIndent;
