@@ -297,14 +297,11 @@ namespace PELTELOR.ElreVia.Trace
         public void OpenConfiguration(EditAction ea, ITraceDiagram diagram = null)
         {
             var trWorking = new TraceRec(m_tr);
-            using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, trWorking.Record,
-                trWorking.Settings, this, REFRESH_RATE_MILLIS, ea, diagram))
+            ITraceRecord6 record = trWorking.Record;
+            using (var dlg = CreateConfigDialog(record, trWorking.Settings, ea, diagram))
             {
                 if (dlg.ShowDialog(this) == DialogResult.OK)
-                {
-                    trWorking.UpdateSignalsAndDiagrams(trWorking.Record, trWorking.Settings.uiBufferPerVariable);
-                    ApplyConfigChanges(trWorking);
-                }
+                    ApplyConfigDialog(trWorking, record);
             }
         }
 
@@ -317,15 +314,36 @@ namespace PELTELOR.ElreVia.Trace
             int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100 - 1;
             var sOffset = (short)(lPosition >> 32);
             var trWorking = new TraceRec(m_tr);
-            using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, trWorking.Record,
+            ITraceRecord6 record = trWorking.Record;
+            using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record,
                 trWorking.Settings, this, REFRESH_RATE_MILLIS, nEntry, ip, sOffset, nLength))
             {
                 if (dlg.ShowDialog(this) == DialogResult.OK)
-                {
-                    trWorking.UpdateSignalsAndDiagrams(trWorking.Record, trWorking.Settings.uiBufferPerVariable);
-                    ApplyConfigChanges(trWorking);
-                }
+                    ApplyConfigDialog(trWorking, record);
             }
+        }
+
+        /// <summary>
+        /// The configuration dialog as OpenConfiguration shows it, editing a copy of the record
+        /// and settings.
+        /// </summary>
+        internal Configuration.TraceConfigDialog CreateConfigDialog(ITraceRecord6 record, ITraceSettings settings,
+            EditAction ea, ITraceDiagram diagram)
+        {
+            return new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record, settings, this,
+                REFRESH_RATE_MILLIS, ea, diagram);
+        }
+
+        /// <summary>
+        /// Takes over the record the dialog edited (OK): the signals of trWorking follow its
+        /// variable list. The record is the one handed to the dialog, read before it was shown,
+        /// because TraceRec.Record rebuilds the variable list from the signals and so would drop
+        /// the variables the dialog added.
+        /// </summary>
+        internal void ApplyConfigDialog(TraceRec trWorking, ITraceRecord6 record)
+        {
+            trWorking.UpdateSignalsAndDiagrams(record, trWorking.Settings.uiBufferPerVariable);
+            ApplyConfigChanges(trWorking);
         }
 
         /// <summary>

@@ -253,6 +253,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				if (ReferenceEquals(value, _model))
 				{
+					// Setting the same model again shows nodes added to it without events.
+					_bNeedsSync = true;
+					RefreshLayout();
 					return;
 				}
 				EndEdit(false);

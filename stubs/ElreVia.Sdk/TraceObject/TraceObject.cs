@@ -49,7 +49,12 @@ namespace PELTELOR.ElreVia.TraceObject
 		/// <summary>Each variable in a diagram of its own (multichannel).</summary>
 		eAddEachToNewDiagram = 2,
 		DiagramCompatibilityMultichannel = eAddEachToNewDiagram,
-		eMixAllAfterNotify = 3,
+		/// <summary>
+		/// Diagrams mixed freely, a new variable goes into the chosen diagram: the record's own
+		/// configuration, so the same value as None (the configuration dialog adds the diagram
+		/// entry of a new variable only for 0).
+		/// </summary>
+		eMixAllAfterNotify = None,
 		BackwardsCompatible = 4,
 	}
 
