@@ -1113,6 +1113,8 @@ namespace PELTELOR.ElreVia.Trace.Configuration
                     else
                     {
                         ITraceDiagram traceDiagram = copiedDiagramNode.Diagram;
+                        // Each paste reads the same diagram identification from the clipboard.
+                        (traceDiagram as ITraceDiagram3)?.EnsureUniqueDiagramIdentification();
                         if (traceDiagram.CanRename)
                         {
                             // A pasted diagram gets a new name, so repeated pastes of one copy do
@@ -1132,11 +1134,13 @@ namespace PELTELOR.ElreVia.Trace.Configuration
                         {
                             foreach (ITraceDiagramVariable diagramVariable in traceDiagram.Variables)
                             {
-                                shownVariablesNode.AddChild(
-                                    new VariableNode(
-                                        diagramVariable.GetVariable(_traceRecordWorkingCopy),
-                                        shownVariablesNode,
-                                        _tracePresentationTreeTableModel));
+                                // Entries whose variable is not in this record are not shown.
+                                ITraceVariable traceVariable = diagramVariable.GetVariable(_traceRecordWorkingCopy);
+                                if (null != traceVariable)
+                                {
+                                    shownVariablesNode.AddChild(
+                                        new VariableNode(traceVariable, shownVariablesNode, _tracePresentationTreeTableModel));
+                                }
                             }
 
                             // The model is set again so the view shows the variables added here.

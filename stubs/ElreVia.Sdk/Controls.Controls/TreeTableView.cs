@@ -215,6 +215,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		private bool _bKeepColumnWidthsAdjusted;
 		private int _nIndent = 19;
 		private int _nUpdateCount;
+		private bool _bSelectionChangedInUpdate;
 		private bool _bNeedsSync;
 		private bool _bRowsDirty;
 		private TreeTableViewNode _focusedNode;
@@ -414,18 +415,36 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			}
 		}
 
-		/// <summary>Defers drawing and layout until the matching EndUpdate.</summary>
+		/// <summary>Defers drawing, layout and SelectionChanged until the matching EndUpdate.</summary>
 		public void BeginUpdate()
 		{
 			_nUpdateCount++;
 		}
 
+		/// <summary>
+		/// Selection changes made between BeginUpdate and EndUpdate are reported once, here.
+		/// </summary>
 		public void EndUpdate()
 		{
 			if (_nUpdateCount > 0 && --_nUpdateCount == 0)
 			{
 				RefreshLayout();
+				if (_bSelectionChangedInUpdate)
+				{
+					_bSelectionChangedInUpdate = false;
+					SelectionChanged?.Invoke(this, EventArgs.Empty);
+				}
 			}
+		}
+
+		private void RaiseSelectionChanged()
+		{
+			if (_nUpdateCount > 0)
+			{
+				_bSelectionChangedInUpdate = true;
+				return;
+			}
+			SelectionChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		public void ExpandAll()
@@ -904,7 +923,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			}
 			if (bSelectionChanged)
 			{
-				SelectionChanged?.Invoke(this, EventArgs.Empty);
+				RaiseSelectionChanged();
 			}
 		}
 
@@ -1061,7 +1080,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				_body.Invalidate();
 			}
-			SelectionChanged?.Invoke(this, EventArgs.Empty);
+			RaiseSelectionChanged();
 		}
 
 		private void FocusRow(int nRow)
