@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.TraceObject;
+using PELTELOR.ElreVia.Utilities;
 
 namespace PELTELOR.ElreVia.Trace
 {
@@ -115,6 +116,9 @@ namespace PELTELOR.ElreVia.Trace
                 case "Trigger.Variable.Name":
                     record.stTriggerVariable = stValue;
                     break;
+                case "Trigger.Variable.ParameterID":
+                    record.stTriggerVariable = ParamLocText(stKey, stValue);
+                    break;
                 case "Trigger.Level":
                     record.TriggerLevel = stValue;
                     break;
@@ -141,6 +145,9 @@ namespace PELTELOR.ElreVia.Trace
         {
             switch (stField)
             {
+                case "Address.ParameterID":
+                    variable.stVariableName = ParamLocText(stField, stValue);
+                    break;
                 case "GraphColor":
                     variable.nGraphColor = unchecked((int)ParseUInt(stField, stValue));
                     break;
@@ -166,6 +173,15 @@ namespace PELTELOR.ElreVia.Trace
                     variable.bActivateMaxWarning = ParseBool(stField, stValue);
                     break;
             }
+        }
+
+        /// <summary>
+        /// A parameter is written under its visible name, followed by its id; the id gives back
+        /// the location the trace names it by.
+        /// </summary>
+        string ParamLocText(string stKey, string stValue)
+        {
+            return new ParamLoc(ParseUInt(stKey, stValue), null).ToString();
         }
 
         /// <summary>

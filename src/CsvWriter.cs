@@ -59,7 +59,10 @@ namespace PELTELOR.ElreVia.Trace {
         }
 
         internal string SaveSymbolicConfig() {
-            return SaveConfig("0x00000101", false);
+            string stError = SaveConfig("0x00000101", false);
+            ReportErrors(_lstInvalidVariables);
+            ReportErrors(_lstInvalidParameters);
+            return stError;
         }
 
         /// <summary>

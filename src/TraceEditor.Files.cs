@@ -26,6 +26,7 @@ namespace PELTELOR.ElreVia.Trace
             string stExt = Path.GetExtension(stFileName).ToLowerInvariant();
             if (stExt == ".txt" || stExt == ".csv")
             {
+                Helper.ClearMessages();
                 using (var sw = new StreamWriter(stFileName, false, Encoding.UTF8))
                 {
                     var writer = new CsvWriter(m_moTrace, sw, Helper.GetApplicationName(m_moTrace), PacketName, m_tr,
@@ -120,7 +121,7 @@ namespace PELTELOR.ElreVia.Trace
                     ? new CsvReader(File.ReadAllText(stFileName), m_tr.Settings).Read()
                     : ReadTraceXml(stFileName);
             }
-            catch (Exception e) when (e is XmlException || e is FormatException || e is InvalidDataException || e is InvalidCastException)
+            catch (Exception e) when (e is XmlException || e is FormatException || e is OverflowException || e is InvalidDataException || e is InvalidCastException)
             {
                 stErrMsg = e.Message;
                 return false;
@@ -163,18 +164,18 @@ namespace PELTELOR.ElreVia.Trace
             var tr = new TraceRec(record, m_tr.Settings);
 
             ITraceMgrStatus status = tr.Status;
-            status.tsTriggerState = (TriggerState)int.Parse(data[TraceXmlConstants.TAG_TRIGGERSTATE].InnerText, CultureInfo.InvariantCulture);
-            status.ulTraceStartTimeStamp = ulong.Parse(data[TraceXmlConstants.TAG_STARTTIME].InnerText, CultureInfo.InvariantCulture);
-            status.dtTriggerStartDate = DateTime.Parse(data[TraceXmlConstants.TAG_TRIGGERSTARTDATE].InnerText, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            status.ulTriggerTimeStamp = ulong.Parse(data[TraceXmlConstants.TAG_TRIGGERTIMESTAMP].InnerText, CultureInfo.InvariantCulture);
-            status.alTriggerTimeStampHistory = SplitValues(data[TraceXmlConstants.TAG_TRIGGERHISTORY].InnerText)
+            status.tsTriggerState = (TriggerState)int.Parse(TextOf(data, TraceXmlConstants.TAG_TRIGGERSTATE), CultureInfo.InvariantCulture);
+            status.ulTraceStartTimeStamp = ulong.Parse(TextOf(data, TraceXmlConstants.TAG_STARTTIME), CultureInfo.InvariantCulture);
+            status.dtTriggerStartDate = DateTime.Parse(TextOf(data, TraceXmlConstants.TAG_TRIGGERSTARTDATE), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            status.ulTriggerTimeStamp = ulong.Parse(TextOf(data, TraceXmlConstants.TAG_TRIGGERTIMESTAMP), CultureInfo.InvariantCulture);
+            status.alTriggerTimeStampHistory = SplitValues(TextOf(data, TraceXmlConstants.TAG_TRIGGERHISTORY))
                 .Select(st => ulong.Parse(st, CultureInfo.InvariantCulture)).ToList();
 
             foreach (XmlElement elem in data.SelectNodes(TraceXmlConstants.TAG_TRACEVARIABLE))
             {
                 int i = int.Parse(elem.GetAttribute(TraceXmlConstants.ATTR_VARIABLEINDEX), CultureInfo.InvariantCulture);
-                var timestamps = SplitValues(elem[TraceXmlConstants.TAG_TIMESTAMPS].InnerText);
-                var values = SplitValues(elem[TraceXmlConstants.TAG_VALUES].InnerText);
+                var timestamps = SplitValues(TextOf(elem, TraceXmlConstants.TAG_TIMESTAMPS));
+                var values = SplitValues(TextOf(elem, TraceXmlConstants.TAG_VALUES));
                 if (i < 0 || i >= tr.Signals.Count || timestamps.Length != values.Length)
                     throw new InvalidDataException(Strings.TraceLoadError);
                 for (int j = 0; j < timestamps.Length; j++)
@@ -184,6 +185,17 @@ namespace PELTELOR.ElreVia.Trace
                 }
             }
             return tr;
+        }
+
+        /// <summary>
+        /// The text of the child element; a missing element makes the file no trace.
+        /// </summary>
+        static string TextOf(XmlNode parent, string stTag)
+        {
+            XmlElement elem = parent[stTag];
+            if (elem == null)
+                throw new InvalidDataException(Strings.TraceLoadError);
+            return elem.InnerText;
         }
 
         static string[] SplitValues(string st)

@@ -693,7 +693,8 @@ namespace PELTELOR.ElreVia.Trace
         public bool CanStop => IsRunning();
 
         /// <summary>
-        /// Creates the packet on the device from the record; errors go to the message list.
+        /// Creates the packet on the device from the record; errors go to the message list. The
+        /// samples of a loaded file are dropped, and with them the loaded-trace notice.
         /// </summary>
         public void DownloadTrace()
         {
@@ -703,6 +704,7 @@ namespace PELTELOR.ElreVia.Trace
             {
                 m_tr.ClearTraceBuffers();
                 m_tr.ResetOverflowHandlingProperties();
+                LoadedTraceInfoPanel.Remove(this);
                 if (m_tr.Autostart)
                     Start();
                 RefillSignalPane();

@@ -77,17 +77,37 @@ namespace PELTELOR.ElreVia.Ide
 			MainMenuStrip = menu;
 
 			host.Engine.Frame = this;
-			host.MessageStorage.Changed += (s, e) => FillMessages();
-			host.MessageService.Shown += (s, e) => MessageBox.Show(this, e.Message.Text, Text);
+			host.MessageStorage.Changed += OnMessagesChanged;
+			host.MessageService.Shown += OnMessageShown;
 			m_statusTimer.Tick += (s, e) => UpdateStatus();
 			m_statusTimer.Start();
 		}
 
+		/// <summary>
+		/// A batch run is unattended: messages the plug-in shows go to the error output instead of
+		/// a message box.
+		/// </summary>
+		public bool Batch { get; set; }
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
+			{
 				m_statusTimer.Dispose();
+				m_host.MessageStorage.Changed -= OnMessagesChanged;
+				m_host.MessageService.Shown -= OnMessageShown;
+			}
 			base.Dispose(disposing);
+		}
+
+		void OnMessagesChanged(object sender, MessageCategoryEventArgs e) => FillMessages();
+
+		void OnMessageShown(object sender, Core.MessageShownEventArgs e)
+		{
+			if (Batch)
+				Console.Error.WriteLine(e.Message.Severity + ": " + e.Message.Text);
+			else
+				MessageBox.Show(this, e.Message.Text, Text);
 		}
 
 		#region documents

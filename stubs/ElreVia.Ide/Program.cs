@@ -20,7 +20,7 @@ namespace PELTELOR.ElreVia.Ide
 			}
 			int iBatch = Array.IndexOf(args, "--batch");
 			using (var host = new Host(args))
-			using (var mainForm = new MainForm(host))
+			using (var mainForm = new MainForm(host) { Batch = iBatch >= 0 })
 			{
 				mainForm.OpenTrace();
 				if (iBatch < 0)
