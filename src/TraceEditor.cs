@@ -711,7 +711,8 @@ namespace PELTELOR.ElreVia.Trace
         public bool CanStop => IsRunning();
 
         /// <summary>
-        /// Creates the packet on the device from the record; errors go to the message list.
+        /// Creates the packet on the device from the record; errors go to the message list. The
+        /// samples of a loaded file are dropped, and with them the loaded-trace notice.
         /// </summary>
         public void DownloadTrace()
         {
@@ -721,6 +722,7 @@ namespace PELTELOR.ElreVia.Trace
             {
                 m_tr.ClearTraceBuffers();
                 m_tr.ResetOverflowHandlingProperties();
+                LoadedTraceInfoPanel.Remove(this);
                 if (m_tr.Autostart)
                     Start();
                 RefillSignalPane();
