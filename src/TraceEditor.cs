@@ -81,8 +81,10 @@ namespace PELTELOR.ElreVia.Trace
             m_snapHandling = CursorSnapHandlingFactory.Instance.CreateTraceEditorSnapHandling();
 
             m_plotter.MouseUp += OnPlotterMouseUp;
-            m_plotter.KeyUp += (sender, e) => m_pane.InvalidateValues();
+            // the keys reach the plot control inside the plotter (arrow keys move the cursors)
+            m_plotter.FPlotControl.KeyUp += (sender, e) => m_pane.InvalidateValues();
             m_plotter.FCursorsChanged += (sender, e) => RefillSignalPane();
+            InitSignalPaneEditing();
 
             m_timerMonitoring = new Timer { Interval = REFRESH_RATE_MILLIS };
             m_timerMonitoring.Tick += OnMonitoringTick;
@@ -510,8 +512,13 @@ namespace PELTELOR.ElreVia.Trace
                 item.SubItems.AddRange(SampleStatistics(samples.ToList(), ts.Buffer.TimeScale));
                 list.Items.Add(item);
             }
-            using (var form = new Form { Text = Strings.Cmd_Statistics_Name, Size = new Size(900, 300), StartPosition = FormStartPosition.CenterParent })
+            using (var form = new Form { Text = Strings.Cmd_Statistics_Name, Size = new Size(900, 300), StartPosition = FormStartPosition.CenterParent, KeyPreview = true })
             {
+                form.KeyDown += (sender, e) =>
+                {
+                    if (e.KeyCode == Keys.Escape)
+                        form.Close();
+                };
                 Point pos = UserProjectOptions.GetStatWindowPos();
                 Size size = UserProjectOptions.GetStatWindowSize();
                 if (pos.X >= 0 && pos.Y >= 0)
@@ -639,7 +646,7 @@ namespace PELTELOR.ElreVia.Trace
 
         /// <summary>
         /// A value as the monitoring shows it: Boolean and enumeration values by name, real values
-        /// with the decimal places of the monitoring options, others as IEC literal.
+        /// with the decimal places of the monitoring options (if set), others as IEC literal.
         /// </summary>
         internal string GetDisplayValueString(object value, TypeClass tc, ISignature enumSignature)
         {
@@ -653,8 +660,9 @@ namespace PELTELOR.ElreVia.Trace
             }
             if (Helper.IsBool(tc))
                 return dValue != 0 ? "TRUE" : "FALSE";
-            if (tc == TypeClass.Real || tc == TypeClass.LReal)
-                return dValue.ToString("F" + MonitoringOptions.DecimalPlaces, CultureInfo.InvariantCulture);
+            int nDecimalPlaces = MonitoringOptions.DecimalPlaces;
+            if ((tc == TypeClass.Real || tc == TypeClass.LReal) && nDecimalPlaces != MonitoringOptions.DECIMAL_PLACES_VARIABLE)
+                return dValue.ToString("F" + nDecimalPlaces, CultureInfo.InvariantCulture);
             return ConfH.ConvertToIEC(value, tc);
         }
 
