@@ -195,11 +195,11 @@ namespace PELTELOR.ElreVia.Trace
             // signal.
             tsNew.nGraphColor = tsOld.nGraphColor;
 
-            DiagramNode tnParent = sn.Parent as DiagramNode;
-            if (tnParent == null)
+            // In the flat list of a single diagram the node's diagram is TheOneAndOnlyDiagram.
+            TraceDiag tdParent = (sn.Parent as DiagramNode)?.Diag ?? sn.TheOneAndOnlyDiagram;
+            if (tdParent == null)
                 return;
 
-            TraceDiag tdParent = tnParent.Diag;
             int iIndex = tdParent.IndexOfSignalReference(tsOld);
             // If the node is not under a diagram, or the diagram no longer references the old
             // signal, nothing is applied.
