@@ -106,8 +106,9 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
 				memstr.Close();
 
 				// GetBuffer can return more bytes than were written, because the buffer may be
-				// larger than the data.
-				Clipboard.SetDataObject(memstr.GetBuffer());
+				// larger than the data. The data object keeps the byte array under its type's
+				// format, which CanPaste and Paste look for.
+				Clipboard.SetDataObject(new DataObject(memstr.GetBuffer()));
 			}
 			catch (Exception e)
 			{
