@@ -1101,7 +1101,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				EndEdit(true);
 				return;
 			}
-			control.KeyDown += OnEditControlKeyDown;
+			HookEditKeys(control, true);
 			control.Leave += OnEditControlLeave;
 			_body.Controls.Add(control);
 			control.Focus();
@@ -1122,7 +1122,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			_editControl = null;
 			_editNode = null;
 			_editor = null;
-			control.KeyDown -= OnEditControlKeyDown;
+			HookEditKeys(control, false);
 			control.Leave -= OnEditControlLeave;
 
 			object value = bAccept && node.View == this ? editor.AcceptEdit(node, control) : null;
@@ -1144,8 +1144,30 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			RefreshLayout();
 		}
 
+		/// <summary>Enter and Escape end the edit in the edit control and in any control inside it.</summary>
+		private void HookEditKeys(Control control, bool bHook)
+		{
+			if (bHook)
+			{
+				control.KeyDown += OnEditControlKeyDown;
+			}
+			else
+			{
+				control.KeyDown -= OnEditControlKeyDown;
+			}
+			foreach (Control child in control.Controls)
+			{
+				HookEditKeys(child, bHook);
+			}
+		}
+
 		private void OnEditControlKeyDown(object sender, KeyEventArgs e)
 		{
+			// a key the control inside used itself (e.g. to pick a completion) stays there
+			if (e.Handled)
+			{
+				return;
+			}
 			if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape)
 			{
 				e.Handled = true;
