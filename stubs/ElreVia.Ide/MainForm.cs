@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Messages;
@@ -78,7 +79,15 @@ namespace PELTELOR.ElreVia.Ide
 
 			host.Engine.Frame = this;
 			host.MessageStorage.Changed += (s, e) => FillMessages();
-			host.MessageService.Shown += (s, e) => MessageBox.Show(this, e.Message.Text, Text);
+			host.MessageService.Shown += (s, e) =>
+			{
+				if (e.Message.Choice == null)
+					MessageBox.Show(this, e.Message.Text, Text);
+			};
+			host.MessageService.AskUser = (stText, defaultResult) =>
+				MessageBox.Show(this, stText, Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+					defaultResult == PromptResult.Yes ? MessageBoxDefaultButton.Button1 : MessageBoxDefaultButton.Button2) == DialogResult.Yes
+					? PromptResult.Yes : PromptResult.No;
 			m_statusTimer.Tick += (s, e) => UpdateStatus();
 			m_statusTimer.Start();
 		}
@@ -201,22 +210,64 @@ namespace PELTELOR.ElreVia.Ide
 
 		#region printing
 
+		/// <summary>Size of a preview page (A4 at 100 dpi) and its margin.</summary>
+		static readonly Size s_pageSize = new Size(827, 1169);
+		const int PAGE_MARGIN = 60;
+		const int MAX_PREVIEW_PAGES = 20;
+
+		/// <summary>
+		/// Shows the pages of the editor in front as its print painter paints them. The pages are
+		/// painted into images, so the preview needs no installed printer.
+		/// </summary>
 		void PrintPreview()
 		{
 			if (!(EditorViewInFront is IPrintableEx printable))
 				return;
-			var painter = printable.CreatePrintPainterEx();
-			using (var document = new System.Drawing.Printing.PrintDocument())
-			using (var dlg = new PrintPreviewDialog { Document = document, Width = 900, Height = 700 })
+			List<Bitmap> pages = PaintPages(printable);
+			// the pages side by side, each scaled to the height of the preview
+			var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.Gray };
+			var szShown = new Size(s_pageSize.Width * 2 / 3, s_pageSize.Height * 2 / 3);
+			foreach (Bitmap page in pages)
+				panel.Controls.Add(new PictureBox { Image = page, SizeMode = PictureBoxSizeMode.Zoom, Size = szShown, Margin = new Padding(10) });
+			using (var dlg = new Form { Text = "Print preview", Width = 1220, Height = 860, StartPosition = FormStartPosition.CenterScreen, KeyPreview = true })
 			{
-				document.PrintPage += (s, e) =>
+				dlg.Controls.Add(panel);
+				dlg.KeyDown += (s, e) =>
 				{
-					var ctx = new PrintContext { Graphics = e.Graphics, ThisPageRect = e.MarginBounds, TypeOfPrint = PrintType.File };
-					e.HasMorePages = painter.PrintPage(ctx, out int nConsumed);
+					if (e.KeyCode == Keys.Escape)
+						dlg.Close();
 				};
 				dlg.ShowDialog(this);
 			}
-			(painter as IDisposable)?.Dispose();
+			foreach (Bitmap page in pages)
+				page.Dispose();
+		}
+
+		/// <summary>The pages the printable paints, one image each, until it reports the last one.</summary>
+		public static List<Bitmap> PaintPages(IPrintableEx printable)
+		{
+			var pages = new List<Bitmap>();
+			IPrintPainterEx painter = printable.CreatePrintPainterEx();
+			try
+			{
+				var rcPage = new Rectangle(PAGE_MARGIN, PAGE_MARGIN, s_pageSize.Width - 2 * PAGE_MARGIN, s_pageSize.Height - 2 * PAGE_MARGIN);
+				bool bMorePages = true;
+				while (bMorePages && pages.Count < MAX_PREVIEW_PAGES)
+				{
+					var page = new Bitmap(s_pageSize.Width, s_pageSize.Height);
+					using (Graphics g = Graphics.FromImage(page))
+					{
+						g.Clear(Color.White);
+						bMorePages = painter.PrintPage(new PrintContext(g, rcPage, PrintType.File), out int nConsumed);
+					}
+					pages.Add(page);
+				}
+			}
+			finally
+			{
+				(painter as IDisposable)?.Dispose();
+			}
+			return pages;
 		}
 
 		#endregion
@@ -238,18 +289,26 @@ namespace PELTELOR.ElreVia.Ide
 
 		public void DisplayContextMenu(Guid menuGuid, object context, ContextMenuFilterCallback filter, Control control, Point point)
 		{
-			var menu = new ContextMenuStrip();
-			foreach (ICommand command in m_commands)
+			// Like a popup menu of the system, the call returns after the menu closed and the chosen
+			// command ran, so the caller's state (e.g. the click position) is still valid while it runs.
+			ICommand chosen = null;
+			using (var menu = new ContextMenu())
 			{
-				if (!(command is IStandardCommand std) || !std.IsVisible(true))
-					continue;
-				if (filter != null && !filter(TypeGuidAttribute.FromType(command.GetType()).Guid))
-					continue;
-				var item = new ToolStripMenuItem(command.Name) { Enabled = std.Enabled, Checked = command is IToggleCommand t && t.Checked };
-				item.Click += (s, e) => RunCommand(command);
-				menu.Items.Add(item);
+				foreach (ICommand command in m_commands)
+				{
+					if (!(command is IStandardCommand std) || !std.IsVisible(true))
+						continue;
+					if (filter != null && !filter(TypeGuidAttribute.FromType(command.GetType()).Guid))
+						continue;
+					var item = new MenuItem(command.Name) { Enabled = std.Enabled, Checked = command is IToggleCommand t && t.Checked };
+					item.Click += (s, e) => chosen = command;
+					menu.MenuItems.Add(item);
+				}
+				if (menu.MenuItems.Count > 0)
+					menu.Show(control, point);
 			}
-			menu.Show(control, point);
+			if (chosen != null)
+				RunCommand(chosen);
 		}
 
 		public Icon GetIconForObject(IMetaObjectStub metaObjectStub, bool bLarge) => Icon;

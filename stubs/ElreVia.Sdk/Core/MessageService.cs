@@ -114,6 +114,12 @@ namespace PELTELOR.ElreVia.Core
 		/// <summary>The answer to every question; null answers with the default result of the question.</summary>
 		public PromptResult? PromptAnswer { get; set; }
 
+		/// <summary>
+		/// Asks the user a question (text, default result) when PromptAnswer is null, as the main
+		/// window's message box does; null answers with the default result.
+		/// </summary>
+		public Func<string, PromptResult, PromptResult> AskUser { get; set; }
+
 		public void Information(string stMessage, string stMessageKey)
 		{
 			Record(new ShownMessage(stMessage, stMessageKey, Severity.Information, null, null));
@@ -129,7 +135,7 @@ namespace PELTELOR.ElreVia.Core
 
 		public PromptResult Prompt(string stMessage, PromptChoice choice, PromptResult defaultResult, string stMessageKey)
 		{
-			PromptResult answer = PromptAnswer ?? defaultResult;
+			PromptResult answer = PromptAnswer ?? AskUser?.Invoke(stMessage, defaultResult) ?? defaultResult;
 			Record(new ShownMessage(stMessage, stMessageKey, Severity.Information, choice, answer));
 			return answer;
 		}
