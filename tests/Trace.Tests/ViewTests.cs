@@ -55,10 +55,21 @@ namespace PELTELOR.ElreVia.Trace.Tests
 
 			public TreeTableView Tree => (TreeTableView)Pane.ViewControl;
 
+			/// <summary>The signal nodes of the pane, at the top or in a diagram node.</summary>
+			public IEnumerable<SignalPane.SignalNode> Nodes
+			{
+				get
+				{
+					ITreeTableNode root = Tree.Model.Sentinel;
+					IEnumerable<ITreeTableNode> top = Enumerable.Range(0, root.ChildCount).Select(root.GetChild);
+					return top.SelectMany(n => n.HasChildren ? Enumerable.Range(0, n.ChildCount).Select(n.GetChild) : new[] { n })
+						.OfType<SignalPane.SignalNode>();
+				}
+			}
+
 			public SignalPane.SignalNode Node(string stVariable)
 			{
-				return Tree.Nodes.Cast<TreeTableViewNode>().Select(n => Tree.GetModelNode(n)).OfType<SignalPane.SignalNode>()
-					.First(sn => sn.Signal.VariableName == stVariable);
+				return Nodes.First(sn => sn.Signal.VariableName == stVariable);
 			}
 
 			public void Select(string stVariable)
@@ -283,7 +294,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables().OrderBy(st => st));
 				Guid gdCopy = s.Editor.Record.Signals.Select(ts => ts.guid).Except(new[] { s.Node("GVL.iCounter").Signal.guid, s.Node("GVL.rSine").Signal.guid }).Single();
 				s.Tree.DeselectAll();
-				s.Tree.GetViewNode(s.Tree.Nodes.Cast<TreeTableViewNode>().Select(n => s.Tree.GetModelNode(n)).OfType<SignalPane.SignalNode>().Single(sn => sn.Signal.guid == gdCopy)).Selected = true;
+				s.Tree.GetViewNode(s.Nodes.Single(sn => sn.Signal.guid == gdCopy)).Selected = true;
 				s.Editor.DeleteSignal();
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables());
 			}
@@ -403,6 +414,26 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("GVL.bRunning"), 0, -9999, -9999, DragDropEffects.Copy, DragDropEffects.Copy));
 
 				Assert.Equal(new[] { "GVL.bRunning", "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables().OrderBy(st => st));
+			}
+		}
+
+		[Fact]
+		public void SignalDroppedWithCtrlOnAnotherDiagramIsCopiedThere()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				IntPtr hTree = s.Tree.Handle;
+				SignalPane.SignalNode sine = s.Node("GVL.rSine");
+				var dragged = new SignalPane.DragAndDropSignalId(Session.Host.TraceGuid, sine.Signal, sine.SignalIndex, 1, 0);
+				Rectangle rcTarget = s.Tree.GetViewNode(s.Tree.Model.Sentinel.GetChild(0)).GetBounds(0, CellBoundsPortion.Cell);
+				Point ptTarget = s.Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
+
+				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
+					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+
+				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables(0).OrderBy(st => st));
+				Assert.Equal(new[] { "GVL.rSine" }, s.DiagramVariables(1));
 			}
 		}
 
