@@ -44,12 +44,13 @@ namespace PELTELOR.ElreVia.Trace
 		}
 
 		/// <summary>
-		/// Converts the axis value to sample ticks by dividing by the buffer time scale; a negative
-		/// quotient does not give a meaningful ulong.
+		/// Converts the axis value to the nearest sample tick by dividing by the buffer time scale
+		/// (the pixel position gives the value only up to rounding errors); a negative quotient does
+		/// not give a meaningful ulong.
 		/// </summary>
 		internal ulong GetTimestamp(TraceSignal signal)
 		{
-			return (ulong)(GetXValue() / signal.Buffer.TimeScale);
+			return (ulong)Math.Round(GetXValue() / signal.Buffer.TimeScale);
 		}
 
 		public void MoveCursor(int iXCoordinate)
