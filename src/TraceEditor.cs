@@ -505,8 +505,8 @@ namespace PELTELOR.ElreVia.Trace
                 IEnumerable<TraceSample> samples = ts.Buffer.Samples;
                 if (curs.second != null)
                 {
-                    double dFrom = curs.first.GetXValue(), dTo = curs.second.GetXValue();
-                    samples = samples.Where(sample => sample.TimeStamp * ts.Buffer.TimeScale >= dFrom && sample.TimeStamp * ts.Buffer.TimeScale <= dTo);
+                    ulong ulFrom = curs.first.GetTimestamp(ts), ulTo = curs.second.GetTimestamp(ts);
+                    samples = samples.Where(sample => sample.TimeStamp >= ulFrom && sample.TimeStamp <= ulTo);
                 }
                 var item = new ListViewItem(new[] { i.ToString(CultureInfo.CurrentCulture), PH.DisplayName(ts) });
                 item.SubItems.AddRange(SampleStatistics(samples.ToList(), ts.Buffer.TimeScale));
