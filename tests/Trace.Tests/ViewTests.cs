@@ -204,7 +204,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 
 				Assert.Equal(2, s.Editor.FCursors.Count);
 				TraceBuffer buffer = s.Editor.Record.Signals[0].Buffer;
-				short[] values = s.Editor.FCursors.Select(fc => (short)buffer.GetSample(buffer.GLB((ulong)fc.GetXValue())).Value).OrderBy(v => v).ToArray();
+				short[] values = s.Editor.FCursors.Select(fc => (short)buffer.GetSample(buffer.GLB((ulong)Math.Round(fc.GetXValue()))).Value).OrderBy(v => v).ToArray();
 				Assert.NotEqual(values[0], values[1]);
 				SignalPane.SignalNode node = s.Node("GVL.iCounter");
 				Assert.Equal(values[0].ToString(), node.GetValue(1));
@@ -253,13 +253,21 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		{
 			using (var s = new Session())
 			{
-				string[][] rows = WhileModal(() => new TraceStatistics().ExecuteBatch(NoArguments),
+				Func<string[][]> statistics = () => WhileModal(() => new TraceStatistics().ExecuteBatch(NoArguments),
 					form => form.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>()
 						.Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(sub => sub.Text).ToArray()).ToArray());
 
+				string[][] rows = statistics();
 				Assert.Equal(2, rows.Length);
 				Assert.Equal(new[] { "0", "GVL.iCounter", "0", "99", 49.5.ToString() }, rows[0].Take(5));
 				Assert.Equal("GVL.rSine", rows[1][1]);
+
+				// between two cursors only the samples from the first to the second count
+				s.Editor.AddFCursor();
+				s.Editor.AddFCursor();
+				s.Editor.FCursors[0].MoveXValue(30000);
+				s.Editor.FCursors[1].MoveXValue(90000);
+				Assert.Equal(new[] { "3", "9", "6" }, statistics()[0].Skip(2).Take(3));
 			}
 		}
 
@@ -328,6 +336,12 @@ namespace PELTELOR.ElreVia.Trace.Tests
 
 				Assert.Equal(12.0, fc.GetPrevSample(ts).Value.Value);
 				Assert.Equal(130000.0, fc.GetSnappedAxisX(ts).Value);
+				// a cursor on a sample reads that sample, wherever the pixel grid puts it
+				Assert.All(ts.Buffer.Samples, sample =>
+				{
+					fc.MoveXValue(sample.TimeStamp);
+					Assert.Equal(sample.Value, fc.GetPrevSample(ts).Value.Value);
+				});
 			}
 		}
 
