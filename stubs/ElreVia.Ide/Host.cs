@@ -153,6 +153,7 @@ namespace PELTELOR.ElreVia.Ide
 			for (int i = 0; i < names.Length; i++)
 			{
 				var variable = new TraceVariable { stVariableName = names[i], nGraphColor = colors[i] };
+				variable.tmiVariableInfo.tcTypeClass = i == 0 ? TypeClass.Int : TypeClass.Real;
 				for (int nCycle = 0; nCycle < 100; nCycle++)
 				{
 					variable.TimeStampBuffer.Add((ulong)nCycle * 10000);
