@@ -309,12 +309,13 @@ namespace PELTELOR.ElreVia.Trace
         }
 
         /// <summary>
-        /// Opens the configuration at the place of an error that Helper.Pos encoded.
+        /// Opens the configuration at the place of an error that Helper.Pos encoded: the entry
+        /// of the record list is 0 for the record, i + 1 for the variable i.
         /// </summary>
         internal void OpenConfigurationAtError(long lPosition, int nLength)
         {
             var ip = (InputPosition)((int)(lPosition & 0xFFFFFFFF) % 100);
-            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100 - 1;
+            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100;
             var sOffset = (short)(lPosition >> 32);
             var trWorking = new TraceRec(m_tr);
             using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, trWorking.Record,
@@ -728,9 +729,16 @@ namespace PELTELOR.ElreVia.Trace
             StopMonitoring();
         }
 
+        /// <summary>
+        /// Re-arms the trigger on the device; a packet that stopped after its trigger runs again
+        /// there, and the monitoring reads its new state.
+        /// </summary>
         public void ResetTrace()
         {
-            m_manager?.ResetTrigger();
+            if (m_manager == null)
+                return;
+            m_manager.ResetTrigger();
+            StartMonitoring();
         }
 
         public IList<string> GetOnlineTraces()
