@@ -14,9 +14,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 	{
 		/// <summary>The whole cell.</summary>
 		Cell,
-		/// <summary>The cell without its 1-pixel margin.</summary>
+		/// <summary>The cell without its 1-pixel margin, right of the tree indentation and expander.</summary>
 		Interior,
-		/// <summary>The interior right of the tree indentation and expander.</summary>
+		/// <summary>The area a cell's content is drawn in; the same as Interior.</summary>
 		Content,
 		/// <summary>The area the text is drawn in; the same as Content.</summary>
 		Text,
@@ -215,6 +215,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		private bool _bKeepColumnWidthsAdjusted;
 		private int _nIndent = 19;
 		private int _nUpdateCount;
+		private bool _bSelectionChangedInUpdate;
 		private bool _bNeedsSync;
 		private bool _bRowsDirty;
 		private TreeTableViewNode _focusedNode;
@@ -253,6 +254,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				if (ReferenceEquals(value, _model))
 				{
+					// Setting the same model again shows nodes added to it without events.
+					_bNeedsSync = true;
+					RefreshLayout();
 					return;
 				}
 				EndEdit(false);
@@ -411,18 +415,36 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			}
 		}
 
-		/// <summary>Defers drawing and layout until the matching EndUpdate.</summary>
+		/// <summary>Defers drawing, layout and SelectionChanged until the matching EndUpdate.</summary>
 		public void BeginUpdate()
 		{
 			_nUpdateCount++;
 		}
 
+		/// <summary>
+		/// Selection changes made between BeginUpdate and EndUpdate are reported once, here.
+		/// </summary>
 		public void EndUpdate()
 		{
 			if (_nUpdateCount > 0 && --_nUpdateCount == 0)
 			{
 				RefreshLayout();
+				if (_bSelectionChangedInUpdate)
+				{
+					_bSelectionChangedInUpdate = false;
+					SelectionChanged?.Invoke(this, EventArgs.Empty);
+				}
 			}
+		}
+
+		private void RaiseSelectionChanged()
+		{
+			if (_nUpdateCount > 0)
+			{
+				_bSelectionChangedInUpdate = true;
+				return;
+			}
+			SelectionChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		public void ExpandAll()
@@ -652,7 +674,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				return bounds;
 			}
 			bounds.Inflate(-1, -1);
-			if (portion != CellBoundsPortion.Interior && nColumnIndex == 0)
+			if (nColumnIndex == 0)
 			{
 				int nIndent = GetContentIndent(node);
 				bounds.X += nIndent;
@@ -901,7 +923,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			}
 			if (bSelectionChanged)
 			{
-				SelectionChanged?.Invoke(this, EventArgs.Empty);
+				RaiseSelectionChanged();
 			}
 		}
 
@@ -1058,7 +1080,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				_body.Invalidate();
 			}
-			SelectionChanged?.Invoke(this, EventArgs.Empty);
+			RaiseSelectionChanged();
 		}
 
 		private void FocusRow(int nRow)
