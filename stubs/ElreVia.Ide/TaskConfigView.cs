@@ -19,8 +19,20 @@ namespace PELTELOR.ElreVia.Ide
 			m_host = host;
 			Controls.Add(m_tabs);
 			m_tabs.TabPages.Add(new TabPage("Tasks") { Controls = { new Label { Dock = DockStyle.Fill, Text = TaskList() } } });
-			host.OnlineDevice.LoginStateChanged += (s, e) => BeginInvoke(new Action(FillExtensions));
+			host.OnlineDevice.LoginStateChanged += OnLoginStateChanged;
 			FillExtensions();
+		}
+
+		void OnLoginStateChanged(object sender, EventArgs e)
+		{
+			BeginInvoke(new Action(FillExtensions));
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				m_host.OnlineDevice.LoginStateChanged -= OnLoginStateChanged;
+			base.Dispose(disposing);
 		}
 
 		public Control Control => this;
@@ -36,12 +48,17 @@ namespace PELTELOR.ElreVia.Ide
 		}
 
 		/// <summary>
-		/// The extensions are asked again on login and logout, since they may show only online.
+		/// The extensions are asked again on login and logout, since they may show only online; the
+		/// tabs of before are disposed.
 		/// </summary>
 		void FillExtensions()
 		{
 			while (m_tabs.TabPages.Count > 1)
+			{
+				TabPage old = m_tabs.TabPages[1];
 				m_tabs.TabPages.RemoveAt(1);
+				old.Dispose();
+			}
 			var tco = (ITaskConfigObject)m_host.ObjectManager.GetObjectToRead(m_host.ProjectHandle, m_host.TaskConfigGuid).Object;
 			foreach (ITaskConfigEditorExtensionFactory factory in m_host.CreatePluginParts<ITaskConfigEditorExtensionFactory>())
 			{

@@ -545,7 +545,10 @@ namespace PELTELOR.ElreVia.Core.Online
 			}
 		}
 
-		/// <summary>The device packet with the load of each core and their average, sampled every 100 ms.</summary>
+		/// <summary>
+		/// The device packet with the load of each core and their average, sampled every 100 ms; its
+		/// time axis follows the newest sample.
+		/// </summary>
 		DevicePacket CreateCoreLoadPacket()
 		{
 			var record = new TraceRecord
@@ -557,6 +560,7 @@ namespace PELTELOR.ElreVia.Core.Online
 				uiEveryNCycles = 1,
 				uiBufferEntries = DeviceTraceObjectFactory.CoreLoadBufferEntries,
 			};
+			record.TimeAxis.Mode = EAxisScaleMode.EndToEnd;
 			string[] astNames = { "CpuLoad.Core-1", "CpuLoad.Core-2", "CpuLoad-Average" };
 			int[] anColors = { System.Drawing.Color.Blue.ToArgb(), System.Drawing.Color.Green.ToArgb(), System.Drawing.Color.Red.ToArgb() };
 			var readers = new List<Func<object>>();
