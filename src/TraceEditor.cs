@@ -707,7 +707,11 @@ namespace PELTELOR.ElreVia.Trace
 
         public bool CanDownloadTrace => IsOnline() && !IsDeviceTrace();
 
-        public bool CanStart => IsLoggedIn() && !m_manager.IsRunning();
+        /// <summary>
+        /// A device trace can start the device's packet it shows without a download: Start takes
+        /// over the handles of the packet first.
+        /// </summary>
+        public bool CanStart => IsOnline() && (m_manager.IsLoggedIn() || IsDeviceTrace()) && !m_manager.IsRunning();
 
         public bool CanStop => IsRunning();
 
@@ -735,8 +739,8 @@ namespace PELTELOR.ElreVia.Trace
         {
             if (m_manager == null)
                 return;
-            if (IsDeviceTrace() && !m_manager.IsLoggedIn())
-                m_manager.UpdateHandles(m_tr.Record);
+            if (IsDeviceTrace() && !m_manager.IsLoggedIn() && !m_manager.UpdateHandles(m_tr.Record))
+                return;
             m_manager.StartPacket();
             StartMonitoring();
         }
@@ -790,7 +794,8 @@ namespace PELTELOR.ElreVia.Trace
         }
 
         /// <summary>
-        /// A device trace shows a packet of the device with its samples.
+        /// A device trace shows a packet of the device with its samples; while the packet runs,
+        /// the monitoring goes on reading it.
         /// </summary>
         public void UploadToDeviceTrace(TraceRec tr)
         {
@@ -801,6 +806,8 @@ namespace PELTELOR.ElreVia.Trace
                     m_tr.Signals[i].Buffer.AddSample(sample);
             }
             m_plotter.RefillFPlot();
+            if (m_manager.IsRunning() && m_manager.UpdateHandles(m_tr.Record))
+                StartMonitoring();
         }
 
         /// <summary>

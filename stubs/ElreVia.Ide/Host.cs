@@ -114,7 +114,7 @@ namespace PELTELOR.ElreVia.Ide
 			app.GlobalVariables.Add(new VariableDeclaration("rSine", "REAL", "0.0", "Sine wave"));
 			app.GlobalVariables.Add(new VariableDeclaration("eState", "E_State", "Idle", "Machine state"));
 
-			var taskConfig = new TaskConfigObject();
+			var taskConfig = new TaskConfigObject { UseTaskGroups = true };
 			var mainTask = new TaskObject { Interval = TimeSpan.FromMilliseconds(10) };
 			var fastTask = new TaskObject { Interval = TimeSpan.FromMilliseconds(2) };
 
@@ -193,6 +193,29 @@ namespace PELTELOR.ElreVia.Ide
 			((IEditor)view).SetObject(ProjectHandle, TraceGuid);
 			Engine.EditorManager.Register((IEditor)view);
 			return view;
+		}
+
+		/// <summary>
+		/// Opens the device trace "DeviceTrace" below the device, which shows a packet of the device;
+		/// the first call adds the object as the host's device trace factory makes it.
+		/// </summary>
+		public IEditorView OpenDeviceTrace()
+		{
+			const string stName = "DeviceTrace";
+			Guid gdTrace = ObjectManager.GetObjectToRead(ProjectHandle, DeviceGuid).SubObjectGuids
+				.FirstOrDefault(gd => ObjectManager.GetObjectToRead(ProjectHandle, gd).Name == stName);
+			if (gdTrace == Guid.Empty)
+			{
+				var factory = new DeviceTraceObjectFactory();
+				gdTrace = Guid.NewGuid();
+				ObjectManager.AddObject(ProjectHandle, DeviceGuid, gdTrace, factory.Create(EDeviceTraceCreationFlags.None), stName, -1);
+				factory.ObjectCreated(ProjectHandle, gdTrace);
+			}
+			var view = (IModelessEditorViewFactory)FindEditorFactory(typeof(TraceObject.TraceObject));
+			IEditorView editorView = view.Create();
+			((IEditor)editorView).SetObject(ProjectHandle, gdTrace);
+			Engine.EditorManager.Register((IEditor)editorView);
+			return editorView;
 		}
 
 		public void Dispose()

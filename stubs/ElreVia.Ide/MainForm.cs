@@ -27,6 +27,7 @@ namespace PELTELOR.ElreVia.Ide
 		readonly List<ITextStatusField> m_statusFields;
 		readonly Dictionary<IView, TabPage> m_pages = new Dictionary<IView, TabPage>();
 		readonly Dictionary<object, Label> m_infoPanels = new Dictionary<object, Label>();
+		IEditorView m_deviceTrace;
 
 		public MainForm(Host host)
 		{
@@ -59,6 +60,7 @@ namespace PELTELOR.ElreVia.Ide
 			};
 			var view = new ToolStripMenuItem("&View");
 			view.DropDownItems.Add("&Task Configuration", null, (s, e) => OpenTaskConfiguration());
+			view.DropDownItems.Add("&Device Trace", null, (s, e) => OpenDeviceTrace());
 			menu.Items.AddRange(new ToolStripItem[] { file, trace, online, view });
 
 			m_messages.Columns.Add("Severity", 90);
@@ -130,6 +132,13 @@ namespace PELTELOR.ElreVia.Ide
 		{
 			IEditorView view = m_host.OpenTrace();
 			ShowView(view, "Trace");
+		}
+
+		void OpenDeviceTrace()
+		{
+			if (m_deviceTrace == null || m_deviceTrace.Control.IsDisposed)
+				m_deviceTrace = m_host.OpenDeviceTrace();
+			ShowView(m_deviceTrace, "Device Trace");
 		}
 
 		void OpenTaskConfiguration()

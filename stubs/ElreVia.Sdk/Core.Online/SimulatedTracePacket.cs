@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using PELTELOR.ElreVia.TraceObject;
 
@@ -27,8 +28,8 @@ namespace PELTELOR.ElreVia.Core.Online
 		readonly Queue<Row> _rows = new Queue<Row>();
 		readonly List<ulong> _history = new List<ulong>();
 		long _nextSeq = 1;
-		/// <summary>Sequence number of the last sample handed out by Read.</summary>
-		long _handedOut;
+		/// <summary>Sequence number of the last sample Read handed out, for each packet object read into.</summary>
+		readonly ConditionalWeakTable<ITraceMgrPacket, StrongBox<long>> _handedOut = new ConditionalWeakTable<ITraceMgrPacket, StrongBox<long>>();
 		PacketState _state = PacketState.Stopped;
 		TriggerState _triggerState = TriggerState.Disabled;
 		/// <summary>Controller time of the first start; the timestamps count from there. -1 before.</summary>
@@ -219,10 +220,14 @@ namespace PELTELOR.ElreVia.Core.Online
 			}
 		}
 
-		/// <summary>A copy of the configuration with all samples held, as ReadPacketConfig returns it.</summary>
+		/// <summary>
+		/// A copy of the configuration with all samples held, as ReadPacketConfig returns it; the
+		/// device knows its packets by name only, so the record is named after the packet.
+		/// </summary>
 		public TraceRecord CopyWithSamples()
 		{
 			var rec = (TraceRecord)_config.Clone();
+			rec.stRecordName = rec.stPacketName;
 			rec.tmsStatus = new TraceMgrStatus();
 			WriteStatus(rec.tmsStatus);
 			foreach (Row row in _rows)
@@ -239,10 +244,12 @@ namespace PELTELOR.ElreVia.Core.Online
 
 		/// <summary>
 		/// Appends to each enabled variable of the packet the samples from ulFromTimeStamp on that were not
-		/// handed out yet, and writes the status. False once the packet has stopped.
+		/// handed out to that packet object yet (several editors may read one device packet), and writes
+		/// the status. False once the packet has stopped.
 		/// </summary>
 		public bool Read(ITraceMgrPacket packet, ulong ulFromTimeStamp)
 		{
+			StrongBox<long> handedOut = _handedOut.GetOrCreateValue(packet);
 			var targets = new List<KeyValuePair<ITraceMgrVariable3, int>>();
 			var used = new bool[_config.VariableList.Count];
 			foreach (ITraceMgrVariable v in Snapshot(packet.Variables))
@@ -258,7 +265,7 @@ namespace PELTELOR.ElreVia.Core.Online
 			}
 			foreach (Row row in _rows)
 			{
-				if (row.Seq <= _handedOut || row.TimeStamp < ulFromTimeStamp)
+				if (row.Seq <= handedOut.Value || row.TimeStamp < ulFromTimeStamp)
 					continue;
 				foreach (KeyValuePair<ITraceMgrVariable3, int> t in targets)
 				{
@@ -266,7 +273,7 @@ namespace PELTELOR.ElreVia.Core.Online
 					t.Key.ValueBuffer.Add(row.Values[t.Value]);
 				}
 			}
-			_handedOut = _nextSeq - 1;
+			handedOut.Value = _nextSeq - 1;
 			WriteStatus(packet.tmsStatus);
 			return _state != PacketState.Stopped;
 		}
