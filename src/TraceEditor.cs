@@ -311,17 +311,23 @@ namespace PELTELOR.ElreVia.Trace
         /// </summary>
         internal void OpenConfigurationAtError(long lPosition, int nLength)
         {
-            var ip = (InputPosition)((int)(lPosition & 0xFFFFFFFF) % 100);
-            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100;
-            var sOffset = (short)(lPosition >> 32);
             var trWorking = new TraceRec(m_tr);
             ITraceRecord6 record = trWorking.Record;
-            using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record,
-                trWorking.Settings, this, REFRESH_RATE_MILLIS, nEntry, ip, sOffset, nLength))
+            using (var dlg = CreateConfigDialogAtError(record, trWorking.Settings, lPosition, nLength))
             {
                 if (dlg.ShowDialog(this) == DialogResult.OK)
                     ApplyConfigDialog(trWorking, record);
             }
+        }
+
+        internal Configuration.TraceConfigDialog CreateConfigDialogAtError(ITraceRecord6 record, ITraceSettings settings,
+            long lPosition, int nLength)
+        {
+            var ip = (InputPosition)((int)(lPosition & 0xFFFFFFFF) % 100);
+            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100;
+            var sOffset = (short)(lPosition >> 32);
+            return new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record, settings, this,
+                REFRESH_RATE_MILLIS, nEntry, ip, sOffset, nLength);
         }
 
         /// <summary>
@@ -851,11 +857,12 @@ namespace PELTELOR.ElreVia.Trace
 
         /// <summary>
         /// Reads the new samples of the packet and shows them; a stopped packet or an error ends
-        /// the monitoring.
+        /// the monitoring. While the device is not connected (logged out) nothing is read, and
+        /// the reading goes on after the next login.
         /// </summary>
         async void OnMonitoringTick(object sender, EventArgs e)
         {
-            if (m_bReading || m_manager == null)
+            if (m_bReading || m_manager == null || !IsOnline())
                 return;
             m_bReading = true;
             try
