@@ -308,21 +308,28 @@ namespace PELTELOR.ElreVia.Trace
         }
 
         /// <summary>
-        /// Opens the configuration at the place of an error that Helper.Pos encoded.
+        /// Opens the configuration at the place of an error that Helper.Pos encoded: the entry
+        /// of the record list is 0 for the record, i + 1 for the variable i.
         /// </summary>
         internal void OpenConfigurationAtError(long lPosition, int nLength)
         {
-            var ip = (InputPosition)((int)(lPosition & 0xFFFFFFFF) % 100);
-            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100 - 1;
-            var sOffset = (short)(lPosition >> 32);
             var trWorking = new TraceRec(m_tr);
             ITraceRecord6 record = trWorking.Record;
-            using (var dlg = new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record,
-                trWorking.Settings, this, REFRESH_RATE_MILLIS, nEntry, ip, sOffset, nLength))
+            using (var dlg = CreateConfigDialogAtError(record, trWorking.Settings, lPosition, nLength))
             {
                 if (dlg.ShowDialog(this) == DialogResult.OK)
                     ApplyConfigDialog(trWorking, record);
             }
+        }
+
+        internal Configuration.TraceConfigDialog CreateConfigDialogAtError(ITraceRecord6 record, ITraceSettings settings,
+            long lPosition, int nLength)
+        {
+            var ip = (InputPosition)((int)(lPosition & 0xFFFFFFFF) % 100);
+            int nEntry = (int)(lPosition & 0xFFFFFFFF) / 100;
+            var sOffset = (short)(lPosition >> 32);
+            return new Configuration.TraceConfigDialog(m_nProj, m_gdApplication, m_moTrace, record, settings, this,
+                REFRESH_RATE_MILLIS, nEntry, ip, sOffset, nLength);
         }
 
         /// <summary>
@@ -714,7 +721,11 @@ namespace PELTELOR.ElreVia.Trace
 
         public bool CanDownloadTrace => IsOnline() && !IsDeviceTrace();
 
-        public bool CanStart => IsLoggedIn() && !m_manager.IsRunning();
+        /// <summary>
+        /// A device trace can start the device's packet it shows without a download: Start takes
+        /// over the handles of the packet first.
+        /// </summary>
+        public bool CanStart => IsOnline() && (m_manager.IsLoggedIn() || IsDeviceTrace()) && !m_manager.IsRunning();
 
         public bool CanStop => IsRunning();
 
@@ -742,8 +753,8 @@ namespace PELTELOR.ElreVia.Trace
         {
             if (m_manager == null)
                 return;
-            if (IsDeviceTrace() && !m_manager.IsLoggedIn())
-                m_manager.UpdateHandles(m_tr.Record);
+            if (IsDeviceTrace() && !m_manager.IsLoggedIn() && !m_manager.UpdateHandles(m_tr.Record))
+                return;
             m_manager.StartPacket();
             StartMonitoring();
         }
@@ -756,9 +767,16 @@ namespace PELTELOR.ElreVia.Trace
             StopMonitoring();
         }
 
+        /// <summary>
+        /// Re-arms the trigger on the device; a packet that stopped after its trigger runs again
+        /// there, and the monitoring reads its new state.
+        /// </summary>
         public void ResetTrace()
         {
-            m_manager?.ResetTrigger();
+            if (m_manager == null)
+                return;
+            m_manager.ResetTrigger();
+            StartMonitoring();
         }
 
         public IList<string> GetOnlineTraces()
@@ -790,7 +808,8 @@ namespace PELTELOR.ElreVia.Trace
         }
 
         /// <summary>
-        /// A device trace shows a packet of the device with its samples.
+        /// A device trace shows a packet of the device with its samples; while the packet runs,
+        /// the monitoring goes on reading it.
         /// </summary>
         public void UploadToDeviceTrace(TraceRec tr)
         {
@@ -801,6 +820,8 @@ namespace PELTELOR.ElreVia.Trace
                     m_tr.Signals[i].Buffer.AddSample(sample);
             }
             m_plotter.RefillFPlot();
+            if (m_manager.IsRunning() && m_manager.UpdateHandles(m_tr.Record))
+                StartMonitoring();
         }
 
         /// <summary>
@@ -844,11 +865,12 @@ namespace PELTELOR.ElreVia.Trace
 
         /// <summary>
         /// Reads the new samples of the packet and shows them; a stopped packet or an error ends
-        /// the monitoring.
+        /// the monitoring. While the device is not connected (logged out) nothing is read, and
+        /// the reading goes on after the next login.
         /// </summary>
         async void OnMonitoringTick(object sender, EventArgs e)
         {
-            if (m_bReading || m_manager == null)
+            if (m_bReading || m_manager == null || !IsOnline())
                 return;
             m_bReading = true;
             try
