@@ -283,6 +283,8 @@ namespace PELTELOR.ElreVia.Trace.Tests
 					r.stTriggerLevel = stTriggerLevel;
 				}
 			});
+			if (m_editor.Manager.ReadRecordList(string.Empty).Contains(PACKET))
+				m_editor.Manager.DeletePacket(PACKET);
 
 			new DownloadTrace().ExecuteBatch(new string[0]);
 
