@@ -12,6 +12,7 @@ namespace PELTELOR.ElreVia.Trace
 		Condition = 3,
 		Trigger = 4,
 		TriggerLevel = 5,
-		Variable = 6
+		// the variable settings mark the position of a variable error as Start
+		Variable = Start
 	}
 }

@@ -241,7 +241,11 @@ namespace PELTELOR.ElreVia.Trace
             m_tr = new TraceRec(trNew.Record, trNew.Settings, m_tr.Signals, m_tr.MicroSeconds);
             WriteRecordToObject();
             if (!bUpToDate)
+            {
+                // the packet on the device no longer matches the record: Start waits for a download
                 StopMonitoring();
+                m_manager?.Logout();
+            }
             RefillSignalPane();
             m_plotter.RefillFPlot();
         }
@@ -717,7 +721,7 @@ namespace PELTELOR.ElreVia.Trace
 
         public bool IsLoggedIn() => IsOnline() && m_manager.IsLoggedIn();
 
-        public bool IsRunning() => IsOnline() && m_manager.IsRunning();
+        public bool IsRunning() => IsLoggedIn() && m_manager.IsRunning();
 
         public bool CanDownloadTrace => IsOnline() && !IsDeviceTrace();
 
@@ -737,6 +741,7 @@ namespace PELTELOR.ElreVia.Trace
         {
             StopMonitoring();
             Helper.ClearMessages();
+            m_manager.Logout();
             if (m_manager.DownloadTrace())
             {
                 m_tr.ClearTraceBuffers();
@@ -866,12 +871,18 @@ namespace PELTELOR.ElreVia.Trace
         /// <summary>
         /// Reads the new samples of the packet and shows them; a stopped packet or an error ends
         /// the monitoring. While the device is not connected (logged out) nothing is read, and
-        /// the reading goes on after the next login.
+        /// the reading goes on after the next login; a manager logged out of its packet (deleted
+        /// in the online list) ends the monitoring.
         /// </summary>
         async void OnMonitoringTick(object sender, EventArgs e)
         {
             if (m_bReading || m_manager == null || !IsOnline())
                 return;
+            if (!m_manager.IsLoggedIn())
+            {
+                StopMonitoring();
+                return;
+            }
             m_bReading = true;
             try
             {
@@ -887,7 +898,9 @@ namespace PELTELOR.ElreVia.Trace
                         break;
                     default:
                         StopMonitoring();
-                        Helper.AddError(m_moTrace, res.Message, Helper.Pos(InputPosition.None), 0);
+                        // a read under way when the packet was deleted (manager logged out) is no error
+                        if (m_manager.IsLoggedIn())
+                            Helper.AddError(m_moTrace, res.Message, Helper.Pos(InputPosition.None), 0);
                         break;
                 }
                 m_plotter.UpdatePlotScales();

@@ -47,7 +47,8 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		public void Dispose()
 		{
 			m_host.OnlineDevice.Login();
-			m_editor.Stop();
+			if (m_editor.CanStop)
+				m_editor.Stop();
 			if (m_editor.Manager.ReadRecordList(string.Empty).Contains(PACKET))
 				m_editor.Manager.DeletePacket(PACKET);
 			m_host.OnlineDevice.Logout();
@@ -166,9 +167,26 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
-		public void OnlineListShowsTheDownloadedPacketAndDeletesIt()
+		public void StartWaitsForADownloadAfterTheConfigurationChanged()
 		{
 			new DownloadTrace().ExecuteBatch(new string[0]);
+			Assert.True(new StartTrace().Enabled);
+
+			Configure(r => r.VariableList[1].stVariableName = "GVL.rSinus");
+			Assert.False(new StartTrace().Enabled, "changed configuration");
+			new DownloadTrace().ExecuteBatch(new string[0]);
+			Assert.False(new StartTrace().Enabled, "failed download");
+
+			Configure(r => r.VariableList[1].stVariableName = "GVL.rSine");
+			new DownloadTrace().ExecuteBatch(new string[0]);
+			Assert.True(new StartTrace().Enabled);
+		}
+
+		[Fact]
+		public void OnlineListShowsTheDownloadedPacketAndDeletesIt()
+		{
+			DownloadAndStart();
+			Assert.True(PumpUntil(() => SampleCounts[0] > 0));
 
 			using (var dlg = new OnlineListDialog(m_editor))
 			{
@@ -185,6 +203,10 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			}
 			Assert.DoesNotContain(PACKET, m_editor.Manager.ReadRecordList(string.Empty));
 			Assert.False(m_editor.IsLoggedIn());
+			Pump(400); // the editor stops reading the deleted packet
+			Assert.Empty(TraceMessages);
+			Assert.False(new StopTrace().Enabled);
+			Assert.True(new DownloadTrace().Enabled);
 		}
 
 		[Fact]

@@ -526,12 +526,13 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
                     break;
             }
 
-            // Only a non-negative offset and a positive length are applied, in an editor that
-            // already exists.
-            if (editor != null && editor.Control != null && nLength > 0 && sOffset >= 0)
+            // The editor gets the focus; a non-negative offset and a positive length are selected
+            // in it.
+            if (editor != null && editor.Control != null)
             {
                 editor.Control.Focus();
-                editor.Select(sOffset, nLength);
+                if (nLength > 0 && sOffset >= 0)
+                    editor.Select(sOffset, nLength);
             }
         }
 

@@ -67,7 +67,7 @@ namespace PELTELOR.ElreVia.IECTextEditor
 
 		public SingleLineIECTextEditor()
 		{
-			_textBox = new EditorTextBox(this) { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None };
+			_textBox = new EditorTextBox(this) { Dock = DockStyle.Fill, BorderStyle = BorderStyle.None, HideSelection = false };
 			_list = new CompletionList { Visible = false, IntegralHeight = false };
 			_textBox.TextChanged += OnTextBoxTextChanged;
 			_textBox.KeyDown += OnTextBoxKeyDown;
