@@ -389,13 +389,13 @@ namespace PELTELOR.ElreVia.Trace.SignalPane {
 		}
 
 		internal void SelectNthChildNodeOfMthRootNode(int iWhichChildNodeToSelect, int iWhichRootNodeToConsider) {
-			if (0 <= iWhichRootNodeToConsider && iWhichRootNodeToConsider < Sentinel.ChildCount) {
+			// A negative child index (a diagram chosen after a delete) keeps the diagram selected.
+			if (0 <= iWhichRootNodeToConsider && iWhichRootNodeToConsider < Sentinel.ChildCount && 0 <= iWhichChildNodeToSelect) {
 				if (1 == _ttv.SelectedNodes.Count) {
 					_ttv.SelectedNodes[0].Selected = false;
 				}
 
 				ITreeTableNode node = Sentinel.GetChild(iWhichRootNodeToConsider);
-				// A negative child index is not checked here, only the upper bound.
 				if (iWhichChildNodeToSelect < node.ChildCount) {
 					ITreeTableNode selectedNode = node.GetChild(iWhichChildNodeToSelect);
 					if (selectedNode == null) {

@@ -109,6 +109,11 @@ namespace PELTELOR.ElreVia.Trace.Tests
 
 		static readonly string[] NoArguments = new string[0];
 
+		static void KeyDown(Control control, Keys keys)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(keys) });
+		}
+
 		/// <summary>Runs show while a timer reads and then closes the modal dialog it opens.</summary>
 		static T WhileModal<T>(Action show, Func<Form, T> read)
 		{
@@ -305,6 +310,22 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				s.Tree.GetViewNode(s.Nodes.Single(sn => sn.Signal.guid == gdCopy)).Selected = true;
 				s.Editor.DeleteSignal();
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables());
+			}
+		}
+
+		[Fact]
+		public void DeleteOfTheOnlySignalOfADiagramNextToACollapsedDiagramSelectsThatDiagram()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Tree.GetViewNode(s.Tree.Model.Sentinel.GetChild(1)).Selected = true;
+				KeyDown(s.Tree, Keys.Left);
+				s.Select("GVL.iCounter");
+				s.Editor.DeleteSignal();
+
+				Assert.Equal(new[] { "GVL.rSine" }, s.Editor.Record.Signals.Select(ts => ts.VariableName));
+				Assert.IsType<SignalPane.DiagramNode>(s.Tree.GetModelNode(s.Tree.SelectedNodes.Single()));
 			}
 		}
 
