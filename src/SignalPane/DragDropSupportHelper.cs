@@ -325,9 +325,8 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
             }
             else
             {
-                // Unlike the move, the copy target uses the signal index, not the position within
-                // the parent.
-                iTargetIndex = signalNode.SignalIndex;
+                // As in the move, the copy goes to the slot after the signal dropped on.
+                iTargetIndex = signalNode.Parent.GetIndex(signalNode) + 1;
                 iTargetParentNodeIndex = GetParentNodeIndex(ttv, signalNode);
             }
             if (iTargetParentNodeIndex != iSourceParentNodeIndex)

@@ -78,6 +78,19 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Tree.GetViewNode(Node(stVariable)).Selected = true;
 			}
 
+			/// <summary>Drops the signal of stVariable with Ctrl held on the row of target.</summary>
+			public void DropWithCtrl(string stVariable, ITreeTableNode target)
+			{
+				IntPtr hTree = Tree.Handle;
+				SignalPane.SignalNode sn = Node(stVariable);
+				var dragged = new SignalPane.DragAndDropSignalId(Host.TraceGuid, sn.Signal, sn.SignalIndex, Tree.Model.Sentinel.GetIndex(sn.Parent), sn.Parent.GetIndex(sn));
+				Tree.GetViewNode(target).EnsureVisible();
+				Rectangle rcTarget = Tree.GetViewNode(target).GetBounds(0, CellBoundsPortion.Cell);
+				Point ptTarget = Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
+				Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
+					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+			}
+
 			public string[] DiagramVariables(int iDiagram = 0)
 			{
 				return Editor.Record.Diagrams.ElementAt(iDiagram).Signals.Select(ts => ts.VariableName).ToArray();
@@ -458,17 +471,23 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			using (var s = new Session())
 			{
 				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
-				IntPtr hTree = s.Tree.Handle;
-				SignalPane.SignalNode sine = s.Node("GVL.rSine");
-				var dragged = new SignalPane.DragAndDropSignalId(Session.Host.TraceGuid, sine.Signal, sine.SignalIndex, 1, 0);
-				Rectangle rcTarget = s.Tree.GetViewNode(s.Tree.Model.Sentinel.GetChild(0)).GetBounds(0, CellBoundsPortion.Cell);
-				Point ptTarget = s.Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
-
-				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
-					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+				s.DropWithCtrl("GVL.rSine", s.Tree.Model.Sentinel.GetChild(0));
 
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables(0).OrderBy(st => st));
 				Assert.Equal(new[] { "GVL.rSine" }, s.DiagramVariables(1));
+			}
+		}
+
+		[Fact]
+		public void SignalDroppedWithCtrlOnASignalRowOfAnotherDiagramIsCopiedIntoThatDiagram()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("GVL.bRunning"), 0, -9999, -9999, DragDropEffects.Copy, DragDropEffects.Copy));
+				s.DropWithCtrl("GVL.iCounter", s.Node("GVL.bRunning"));
+
+				Assert.Equal(new[] { "GVL.bRunning", "GVL.iCounter" }, s.DiagramVariables(2).OrderBy(st => st));
 			}
 		}
 
