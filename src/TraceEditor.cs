@@ -238,7 +238,7 @@ namespace PELTELOR.ElreVia.Trace
         internal void ApplyConfigChanges(TraceRec trNew)
         {
             bool bUpToDate = TraceRec.IsUpToDate(m_tr.Record, trNew.Record);
-            m_tr = new TraceRec(trNew.Record, trNew.Settings, m_tr.Signals, m_tr.MicroSeconds);
+            m_tr = new TraceRec(trNew.Record, trNew.Settings, m_tr.Signals.Concat(trNew.Signals).ToList(), m_tr.MicroSeconds);
             WriteRecordToObject();
             if (!bUpToDate)
                 StopMonitoring();

@@ -321,6 +321,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Guid gdCopy = s.Editor.Record.Signals.Select(ts => ts.guid).Except(new[] { s.Node("GVL.iCounter").Signal.guid, s.Node("GVL.rSine").Signal.guid }).Single();
 				s.Tree.DeselectAll();
 				s.Tree.GetViewNode(s.Nodes.Single(sn => sn.Signal.guid == gdCopy)).Selected = true;
+				Assert.NotEmpty(s.Editor.Record.Signals.Single(ts => ts.guid == gdCopy).Buffer.Samples);
 				s.Editor.DeleteSignal();
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables());
 			}
