@@ -386,12 +386,10 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			using (var s = new Session())
 			{
 				s.Editor.AddFCursor();
-				s.Select("GVL.iCounter");
 				FCursor fc = s.Editor.FCursors.Single();
 				double dBefore = fc.GetXValue();
 
-				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-					.Invoke(s.Editor.Plotter.FPlotControl, new object[] { new KeyEventArgs(Keys.Right) });
+				KeyDown(s.Editor.Plotter.FPlotControl, Keys.Right);
 
 				Assert.Equal(dBefore + 10000, fc.GetXValue(), 3);
 			}

@@ -154,7 +154,7 @@ namespace PELTELOR.ElreVia.Trace.CursorSnapHandling.Implementation
         {
             if (plotter.FCursors.Count > 0)
             {
-                double? pos = plotter.FCursors[0].GetSnappedAxisX(m_selectedSignal);
+                double? pos = plotter.FCursors[0].GetSnappedAxisX(GetSelectedSignal(plotter));
                 if (pos != null)
                 {
                     double position = (double)pos;
@@ -165,7 +165,7 @@ namespace PELTELOR.ElreVia.Trace.CursorSnapHandling.Implementation
                     if (plotter.ClientRectangle.Left < cursorPixel && cursorPixel < plotter.ClientRectangle.Right)
                     {
                         FCursor fc = plotter.DoAddCursor(cursorPixel);
-                        fc.MoveToNextSample(m_selectedSignal);
+                        fc.MoveToNextSample(GetSelectedSignal(plotter));
                         plotter.SelectCursor(fc);
                         return;
                     }
@@ -178,7 +178,7 @@ namespace PELTELOR.ElreVia.Trace.CursorSnapHandling.Implementation
         {
             foreach (FCursor fc in plotter.FCursors)
             {
-                fc.SnapToNearestSample(m_selectedSignal);
+                fc.SnapToNearestSample(GetSelectedSignal(plotter));
             }
         }
 
@@ -206,11 +206,11 @@ namespace PELTELOR.ElreVia.Trace.CursorSnapHandling.Implementation
 
                 if (dir == 1)
                 {
-                    selected.MoveToNextSample(m_selectedSignal);
+                    selected.MoveToNextSample(GetSelectedSignal(plotter));
                 }
                 else
                 {
-                    selected.MoveToPrevSample(m_selectedSignal);
+                    selected.MoveToPrevSample(GetSelectedSignal(plotter));
                 }
             }
         }
