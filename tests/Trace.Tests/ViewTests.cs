@@ -78,6 +78,19 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Tree.GetViewNode(Node(stVariable)).Selected = true;
 			}
 
+			/// <summary>Drops the signal of stVariable with Ctrl held on the row of target.</summary>
+			public void DropWithCtrl(string stVariable, ITreeTableNode target)
+			{
+				IntPtr hTree = Tree.Handle;
+				SignalPane.SignalNode sn = Node(stVariable);
+				var dragged = new SignalPane.DragAndDropSignalId(Host.TraceGuid, sn.Signal, sn.SignalIndex, Tree.Model.Sentinel.GetIndex(sn.Parent), sn.Parent.GetIndex(sn));
+				Tree.GetViewNode(target).EnsureVisible();
+				Rectangle rcTarget = Tree.GetViewNode(target).GetBounds(0, CellBoundsPortion.Cell);
+				Point ptTarget = Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
+				Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
+					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+			}
+
 			public string[] DiagramVariables(int iDiagram = 0)
 			{
 				return Editor.Record.Diagrams.ElementAt(iDiagram).Signals.Select(ts => ts.VariableName).ToArray();
@@ -108,6 +121,11 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		static readonly string[] NoArguments = new string[0];
+
+		static void KeyDown(Control control, Keys keys)
+		{
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(keys) });
+		}
 
 		/// <summary>Runs show while a timer reads and then closes the modal dialog it opens.</summary>
 		static T WhileModal<T>(Action show, Func<Form, T> read)
@@ -303,8 +321,25 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Guid gdCopy = s.Editor.Record.Signals.Select(ts => ts.guid).Except(new[] { s.Node("GVL.iCounter").Signal.guid, s.Node("GVL.rSine").Signal.guid }).Single();
 				s.Tree.DeselectAll();
 				s.Tree.GetViewNode(s.Nodes.Single(sn => sn.Signal.guid == gdCopy)).Selected = true;
+				Assert.NotEmpty(s.Editor.Record.Signals.Single(ts => ts.guid == gdCopy).Buffer.Samples);
 				s.Editor.DeleteSignal();
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables());
+			}
+		}
+
+		[Fact]
+		public void DeleteOfTheOnlySignalOfADiagramNextToACollapsedDiagramSelectsThatDiagram()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Tree.GetViewNode(s.Tree.Model.Sentinel.GetChild(1)).Selected = true;
+				KeyDown(s.Tree, Keys.Left);
+				s.Select("GVL.iCounter");
+				s.Editor.DeleteSignal();
+
+				Assert.Equal(new[] { "GVL.rSine" }, s.Editor.Record.Signals.Select(ts => ts.VariableName));
+				Assert.IsType<SignalPane.DiagramNode>(s.Tree.GetModelNode(s.Tree.SelectedNodes.Single()));
 			}
 		}
 
@@ -351,12 +386,10 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			using (var s = new Session())
 			{
 				s.Editor.AddFCursor();
-				s.Select("GVL.iCounter");
 				FCursor fc = s.Editor.FCursors.Single();
 				double dBefore = fc.GetXValue();
 
-				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-					.Invoke(s.Editor.Plotter.FPlotControl, new object[] { new KeyEventArgs(Keys.Right) });
+				KeyDown(s.Editor.Plotter.FPlotControl, Keys.Right);
 
 				Assert.Equal(dBefore + 10000, fc.GetXValue(), 3);
 			}
@@ -437,17 +470,23 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			using (var s = new Session())
 			{
 				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
-				IntPtr hTree = s.Tree.Handle;
-				SignalPane.SignalNode sine = s.Node("GVL.rSine");
-				var dragged = new SignalPane.DragAndDropSignalId(Session.Host.TraceGuid, sine.Signal, sine.SignalIndex, 1, 0);
-				Rectangle rcTarget = s.Tree.GetViewNode(s.Tree.Model.Sentinel.GetChild(0)).GetBounds(0, CellBoundsPortion.Cell);
-				Point ptTarget = s.Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
-
-				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
-					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+				s.DropWithCtrl("GVL.rSine", s.Tree.Model.Sentinel.GetChild(0));
 
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables(0).OrderBy(st => st));
 				Assert.Equal(new[] { "GVL.rSine" }, s.DiagramVariables(1));
+			}
+		}
+
+		[Fact]
+		public void SignalDroppedWithCtrlOnASignalRowOfAnotherDiagramIsCopiedIntoThatDiagram()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("GVL.bRunning"), 0, -9999, -9999, DragDropEffects.Copy, DragDropEffects.Copy));
+				s.DropWithCtrl("GVL.iCounter", s.Node("GVL.bRunning"));
+
+				Assert.Equal(new[] { "GVL.bRunning", "GVL.iCounter" }, s.DiagramVariables(2).OrderBy(st => st));
 			}
 		}
 
