@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.Trace.Configuration;
 using PELTELOR.ElreVia.Trace.Configuration.Advanced;
 using PELTELOR.ElreVia.Trace.Configuration.Record;
@@ -102,6 +103,9 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Field<VariableSettingsControlController>(s.Controller, "_variableSettingsControlController").GraphColorChanged(Color.Green, false);
 				s.Controller.AddDiagram(null);
 				Assert.Equal(1, s.Editor.Record.Record.Diagrams.Count);
+				// Time axis 0 to 800 ms, switched to µs: it still spans 800 ms.
+				s.Record.TimeAxis.MaxVal = 800;
+				Field<RecordSettingsControlController>(s.Controller, "_recordSettingsControlController").ResolutionChanged(EResolution.Micro);
 
 				s.Ok();
 
@@ -109,6 +113,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Assert.Equal(Color.Green.ToArgb(), record.VariableList[0].nGraphColor);
 				Assert.Equal(new[] { "Diagram 1", "Diagram 2" }, record.Diagrams.Select(d => d.Name).ToArray());
 				Assert.Equal(Color.Green.ToArgb(), s.Editor.Record.Signals[0].Variable.nGraphColor);
+				Assert.Equal(800000, record.TimeAxis.MaxVal);
 			}
 		}
 

@@ -630,25 +630,25 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
     {
       // recalculate min, max & range, if user enables or disables microseconds resolution
       var ta = _traceRecordWorkingCopy.TimeAxis;
-      // The old range is captured before the switch so it can be rescaled. Micro divides min, max
-      // and range by 1000 and Milli multiplies them, for example a range of 5000 becomes 5 or
-      // 5,000,000. Any other value changes nothing.
+      // The old range is captured before the switch so it can be rescaled. The axis values are
+      // kept in the record's unit, so Micro multiplies min, max and range by 1000 and Milli divides
+      // them, for example a range of 5 becomes 5000 or 0.005. Any other value changes nothing.
       var dMiRe = ta.Range;
 
       switch (eResolution)
       {
         case EResolution.Micro:
           _traceRecordWorkingCopy.Resolution = EResolution.Micro;
-          ta.MinVal /= 1000;
-          ta.MaxVal /= 1000;
-          ta.Range = dMiRe / 1000.0;
+          ta.MinVal *= 1000;
+          ta.MaxVal *= 1000;
+          ta.Range = dMiRe * 1000.0;
           break;
 
         case EResolution.Milli:
           _traceRecordWorkingCopy.Resolution = EResolution.Milli;
-          ta.MinVal *= 1000;
-          ta.MaxVal *= 1000;
-          ta.Range = dMiRe * 1000.0;
+          ta.MinVal /= 1000;
+          ta.MaxVal /= 1000;
+          ta.Range = dMiRe / 1000.0;
           break;
       }
 
