@@ -27,14 +27,15 @@ namespace PELTELOR.ElreVia.Trace
             if (stExt == ".txt" || stExt == ".csv")
             {
                 Helper.ClearMessages();
+                string stWarning;
                 using (var sw = new StreamWriter(stFileName, false, Encoding.UTF8))
                 {
                     var writer = new CsvWriter(m_moTrace, sw, Helper.GetApplicationName(m_moTrace), PacketName, m_tr,
                         new TypeDetermination(m_moTrace).DetermineType);
-                    string stWarning = writer.SaveDummyConfigWithValues();
-                    if (stWarning != string.Empty)
-                        APEnvironment.MessageService.Information(stWarning, "Strings.Wrn_Creating_TraceCSV");
+                    stWarning = writer.SaveDummyConfigWithValues();
                 }
+                if (stWarning != string.Empty)
+                    APEnvironment.MessageService.Information(stWarning, "Strings.Wrn_Creating_TraceCSV");
             }
             else
             {

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Messages;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Online;
@@ -156,6 +157,24 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			IMessage warning = HostFixture.Host.MessageStorage.Categories.SelectMany(c => HostFixture.Host.MessageStorage.GetMessages(c))
 				.Single(m => m.Text.Contains("GVL.xMissing"));
 			Assert.Equal(Severity.Warning, warning.Severity);
+		}
+
+		[Fact]
+		public void CsvSaveWarnsOfAnUnknownVariableOnceTheFileIsComplete()
+		{
+			TraceEditor editor = OpenActiveSampleTrace();
+			ITraceVariable unknown = APEnvironment.CreateTraceVariable();
+			unknown.stVariableName = "GVL.xMissing";
+			var record = (ITraceRecord6)editor.Record.Record.Clone();
+			record.VariableList.Add(unknown);
+			editor.ApplyConfigChanges(new TraceRec(record, editor.Record.Settings));
+			string stFile = Path.Combine(m_stDir, "out.csv"), stAtWarning = null;
+			EventHandler<MessageShownEventArgs> onShown = (sender, e) => stAtWarning = File.ReadAllText(stFile);
+			HostFixture.Host.MessageService.Shown += onShown;
+			try { editor.SaveTrace(stFile); }
+			finally { HostFixture.Host.MessageService.Shown -= onShown; }
+
+			Assert.Equal(File.ReadAllText(stFile), stAtWarning);
 		}
 	
 		[Fact]
