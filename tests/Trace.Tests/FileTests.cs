@@ -138,8 +138,8 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			Assert.Equal(string.Format(Strings.CSV_ErrorMsg_2, 5, Strings.CSV_InvalidTimestamp), stError);
 		}
 
-		[Fact]
-		public void SymbolicExportOfATraceWithAnUnknownVariableWritesItsWarning()
+		/// <summary>The sample trace with the variable GVL.xMissing added, which the application does not declare.</summary>
+		TraceEditor OpenSampleTraceWithAnUnknownVariable()
 		{
 			TraceEditor editor = OpenActiveSampleTrace();
 			ITraceVariable unknown = APEnvironment.CreateTraceVariable();
@@ -147,6 +147,13 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			var record = (ITraceRecord6)editor.Record.Record.Clone();
 			record.VariableList.Add(unknown);
 			editor.ApplyConfigChanges(new TraceRec(record, editor.Record.Settings));
+			return editor;
+		}
+
+		[Fact]
+		public void SymbolicExportOfATraceWithAnUnknownVariableWritesItsWarning()
+		{
+			TraceEditor editor = OpenSampleTraceWithAnUnknownVariable();
 			string stFile = Path.Combine(m_stDir, "out.traceconfig");
 
 			new ExportSymbolicTraceCfg().ExecuteBatch(new[] { stFile });
@@ -162,12 +169,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		[Fact]
 		public void CsvSaveWarnsOfAnUnknownVariableOnceTheFileIsComplete()
 		{
-			TraceEditor editor = OpenActiveSampleTrace();
-			ITraceVariable unknown = APEnvironment.CreateTraceVariable();
-			unknown.stVariableName = "GVL.xMissing";
-			var record = (ITraceRecord6)editor.Record.Record.Clone();
-			record.VariableList.Add(unknown);
-			editor.ApplyConfigChanges(new TraceRec(record, editor.Record.Settings));
+			TraceEditor editor = OpenSampleTraceWithAnUnknownVariable();
 			string stFile = Path.Combine(m_stDir, "out.csv"), stAtWarning = null;
 			EventHandler<MessageShownEventArgs> onShown = (sender, e) => stAtWarning = File.ReadAllText(stFile);
 			HostFixture.Host.MessageService.Shown += onShown;
