@@ -78,7 +78,8 @@ namespace PELTELOR.ElreVia.Trace
             {
                 // The selected tab is checked first. Its hidden siblings are also reached by the
                 // loop below but fail the Visible check.
-                if ((ret = FindEmbeddableTraceEditorOwner(tabControl.SelectedTab)) != null)
+                if (tabControl.SelectedTab != null &&
+                    (ret = FindEmbeddableTraceEditorOwner(tabControl.SelectedTab)) != null)
                 {
                     return ret;
                 }
