@@ -7,6 +7,7 @@ using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.Trace.Configuration;
 using PELTELOR.ElreVia.Trace.Configuration.Advanced;
+using PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis;
 using PELTELOR.ElreVia.Trace.Configuration.Record;
 using PELTELOR.ElreVia.Trace.Configuration.TableModel;
 using PELTELOR.ElreVia.Trace.Configuration.Variable;
@@ -212,6 +213,27 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Assert.Equal(s.Record.VariableList.Select(v => v.guid).ToArray(), Shown(remaining));
 				Assert.Single(s.DiagramNodes);
 				Assert.Equal(2, s.DiagramNodes[0].ShownVariablesNode.ChildCount);
+			}
+		}
+
+		[Fact]
+		public void TickDistanceIsTakenOnlyWhileItFitsTheAxisRange()
+		{
+			using (var s = new Session())
+			{
+				s.Select(EditorPosition.Diagrams, (ITraceNode)s.DiagramNodes[0].GetChild(0));
+				var axis = Field<AxisSettingsControlController>(s.Controller, "_yAxisSettingsControlController");
+				var yAxis = (IAxisSettings2)s.Record.Diagrams[0].Appearance.YAxisDefault;
+				axis.DisplayModeChanged(EAxisScaleMode.Absolute);
+				axis.FixedSpacingChanged(true);
+				axis.MaximumValueChanged("0", "100");
+				double dBefore = yAxis.TickMarkFixedDistance;
+
+				axis.TickMarkDistanceChanged("200");
+				Assert.Equal(dBefore, yAxis.TickMarkFixedDistance);
+				axis.MaximumValueChanged("0", "1000");
+
+				Assert.Equal(200, yAxis.TickMarkFixedDistance);
 			}
 		}
 

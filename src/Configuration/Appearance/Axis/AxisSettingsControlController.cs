@@ -104,8 +104,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
             _axisSettingsWorkingCopy.Mode = eAxisScaleMode;
             AdjustAccessibility(eAxisScaleMode);
             //update display
-            double dMillis;
-            CheckTickMarkDistance(out dMillis);
+            TickMarkDistanceChanged(_stTickMarkDistance);
             CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
@@ -121,9 +120,9 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
                 _axisSettingsWorkingCopy.MaxVal = dMax;
             }
             //update display
-            double dMillis;
-            // The tick distance check depends on the range, which min/max just changed.
-            CheckTickMarkDistance(out dMillis);
+            // The tick distance check depends on the range, which min/max just changed, and a
+            // distance that only now fits is stored.
+            TickMarkDistanceChanged(_stTickMarkDistance);
             CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
@@ -137,8 +136,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
                 _axisSettingsWorkingCopy.MinVal = dMin;
             }
             //update display
-            double dMillis;
-            CheckTickMarkDistance(out dMillis);
+            TickMarkDistanceChanged(_stTickMarkDistance);
             CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
@@ -155,8 +153,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
             else
                 AddError(EditorPosition.Length);
             //update display
-            double dMillis;
-            CheckTickMarkDistance(out dMillis);
+            TickMarkDistanceChanged(_stTickMarkDistance);
             CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
@@ -200,10 +197,9 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
             _stTickMarkDistance = stDistance;
             //update display
             double dMillis;
-            // The out value stays 0 when the check fails or is skipped, and a near-zero result is
+            // Nothing is stored when the check fails or is skipped, and a near-zero result is
             // never stored, so invalid input keeps the previous distance.
-            CheckTickMarkDistance(out dMillis);
-            if (Math.Abs(dMillis) > 1e-10)
+            if (CheckTickMarkDistance(out dMillis) && Math.Abs(dMillis) > 1e-10)
                 _axisSettingsWorkingCopy.TickMarkFixedDistance = dMillis;
         }
 
@@ -226,7 +222,13 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
         {
             IAppearanceSettings appearanceSettings = Utils.GetDefaultAppearanceSettings();
             CopyTo(GetDefaultAxisSettings(appearanceSettings), _axisSettingsWorkingCopy);
+            foreach (EditorPosition eEditorPosition in _htErrors.Keys)
+                _axisSettingsControlModelListener.ShowError(eEditorPosition, string.Empty);
+            _htErrors.Clear();
             Initialize(_axisSettingsWorkingCopy, _eAxis, _traceRecordWorkingCopy);
+            double dMillis;
+            CheckTickMarkDistance(out dMillis);
+            CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
         /// <summary>
