@@ -41,7 +41,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 
 			if (!bDone && AllowNegativeValues)
 			{
-				bDone = (0x2D == e.KeyValue);
+				bDone = (Keys.OemMinus == e.KeyCode) || (Keys.Subtract == e.KeyCode);
 			}
 
 			// While Caps Lock is on, every key is suppressed, including the editing and navigation
