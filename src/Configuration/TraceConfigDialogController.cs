@@ -959,20 +959,23 @@ namespace PELTELOR.ElreVia.Trace.Configuration
             bool bDeleteEnabled = false;
             bool bEnable = false;
 
-            CheckEnablePopupMenuEntries(
-                eForWhichControl,
-                out bAddVariableVisible,
-                out bAddNewVariableVisible,
-                out bAddExistingVariableVisible,
-                out bAddExistingVariableEnabled,
-                out bAssignToDiagramVisible,
-                out bAssignToDiagramEnabled,
-                out bAddDiagramVisible,
-                out bCutEnabled,
-                out bCopyEnabled,
-                out bPasteEnabled,
-                out bDeleteEnabled,
-                out bEnable);
+            if (!_traceEditor.IsDeviceTrace())
+            {
+                CheckEnablePopupMenuEntries(
+                    eForWhichControl,
+                    out bAddVariableVisible,
+                    out bAddNewVariableVisible,
+                    out bAddExistingVariableVisible,
+                    out bAddExistingVariableEnabled,
+                    out bAssignToDiagramVisible,
+                    out bAssignToDiagramEnabled,
+                    out bAddDiagramVisible,
+                    out bCutEnabled,
+                    out bCopyEnabled,
+                    out bPasteEnabled,
+                    out bDeleteEnabled,
+                    out bEnable);
+            }
 
             switch (keyCode)
             {
