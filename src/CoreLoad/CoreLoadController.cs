@@ -194,22 +194,29 @@ namespace PELTELOR.ElreVia.Trace.CoreLoad
                     gdDeviceTrace = Guid.NewGuid();
                     // Skipped when OnlineUIMgr is null.
                     APEnvironment.OnlineUIMgr?.BeginAllowOnlineModification();
-                    // The dirty flag is read before the object is added. If the project was clean
-                    // before, adding the hidden trace must not leave it marked modified: it is
-                    // reset through IProject3, or else the project is saved.
-                    bool alreadyDirty = APEnvironment.Engine.Projects.PrimaryProject.Dirty;
-                    APEnvironment.ObjectMgr.AddObject(deviceStub.ProjectHandle, deviceStub.ObjectGuid, gdDeviceTrace, metaObj, DEVICE_TRACE_NAME, -1);
-                    traceObjectfactory.ObjectCreated(deviceStub.ProjectHandle, gdDeviceTrace);
-                    if(!alreadyDirty && APEnvironment.Engine.Projects.PrimaryProject.Dirty)
+                    try
                     {
-                        if (APEnvironment.Engine.Projects.PrimaryProject is IProject3)
+                        // The dirty flag is read before the object is added. If the project was clean
+                        // before, adding the hidden trace must not leave it marked modified: it is
+                        // reset through IProject3, or else the project is saved.
+                        bool alreadyDirty = APEnvironment.Engine.Projects.PrimaryProject.Dirty;
+                        APEnvironment.ObjectMgr.AddObject(deviceStub.ProjectHandle, deviceStub.ObjectGuid, gdDeviceTrace, metaObj, DEVICE_TRACE_NAME, -1);
+                        traceObjectfactory.ObjectCreated(deviceStub.ProjectHandle, gdDeviceTrace);
+                        if(!alreadyDirty && APEnvironment.Engine.Projects.PrimaryProject.Dirty)
                         {
-                            ((IProject3)APEnvironment.Engine.Projects.PrimaryProject).SetDirty(false);
+                            if (APEnvironment.Engine.Projects.PrimaryProject is IProject3)
+                            {
+                                ((IProject3)APEnvironment.Engine.Projects.PrimaryProject).SetDirty(false);
+                            }
+                            else
+                            {
+                                APEnvironment.Engine.Projects.PrimaryProject.Save();
+                            }
                         }
-                        else
-                        {
-                            APEnvironment.Engine.Projects.PrimaryProject.Save();
-                        }
+                    }
+                    finally
+                    {
+                        APEnvironment.OnlineUIMgr?.EndAllowOnlineModification();
                     }
                 }
 

@@ -8,6 +8,9 @@ namespace PELTELOR.ElreVia.OnlineUI
 	{
 		/// <summary>Lets the project be modified while logged in.</summary>
 		void BeginAllowOnlineModification();
+
+		/// <summary>Ends one BeginAllowOnlineModification.</summary>
+		void EndAllowOnlineModification();
 	}
 
 	/// <summary>Counts the open Begin/EndAllowOnlineModification brackets.</summary>
