@@ -32,9 +32,9 @@ namespace PELTELOR.ElreVia.Trace {
         /// </summary>
         private              TypeClass     _tcBestFittingTypeOfCurrentSignal;
         /// <summary>
-        /// Set once any variable is found not to be a trace variable. It makes HandleValidTraceVar
-        /// return the best-fitting type instead of the expression's type, and stays set until the
-        /// next reset.
+        /// Set when the variable being written is found not to be a trace variable. It makes
+        /// HandleValidTraceVar return the best-fitting type instead of the expression's type, and
+        /// is cleared before the next variable's type is determined.
         /// </summary>
         private              bool          _bNotATraceVariableFound;
         private readonly     List<string>  _lstInvalidVariables;
@@ -268,6 +268,7 @@ namespace PELTELOR.ElreVia.Trace {
                 WriteLine(stVarPrefix + ".Class", (uint)ct.Class);
                 WriteLine(stVarPrefix + ".Size", Helper.GetTypeSize(ct));
             } else {
+                _bNotATraceVariableFound = false;
                 Pair<IType, string> tlmPointerTypeAndItsInternalString = _detType(stName, this);
                 // When the type cannot be determined, no address, class or size lines are written
                 // for this variable.
@@ -324,7 +325,7 @@ namespace PELTELOR.ElreVia.Trace {
 
         public IType HandleValidTraceVar(IIECExprInfo ei)
         {
-            // Once any variable has failed, a simple type of the current best-fitting class is
+            // When the current variable has failed, a simple type of the current best-fitting class is
             // returned instead of the expression's type.
             if(_bNotATraceVariableFound)
             {

@@ -167,6 +167,21 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void SymbolicExportGivesTheVariablesAfterAnUnknownTriggerVariableTheirOwnTypes()
+		{
+			TraceEditor editor = OpenActiveSampleTrace();
+			editor.Record.TriggerFlags = TriggerFlags.Active;
+			editor.Record.TriggerVariable = "GVL.xMissing";
+			string stFile = Path.Combine(m_stDir, "trigger.traceconfig");
+
+			new ExportSymbolicTraceCfg().ExecuteBatch(new[] { stFile });
+
+			string[] lines = File.ReadAllLines(stFile);
+			Assert.Contains("1.Class; " + (uint)Core.LanguageModel.TypeClass.Real, lines);
+			Assert.Contains("1.Size; 4", lines);
+		}
+
+		[Fact]
 		public void CsvSaveWarnsOfAnUnknownVariableOnceTheFileIsComplete()
 		{
 			TraceEditor editor = OpenSampleTraceWithAnUnknownVariable();
