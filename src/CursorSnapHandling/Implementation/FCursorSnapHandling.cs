@@ -236,7 +236,7 @@ namespace PELTELOR.ElreVia.Trace.CursorSnapHandling.Implementation
             // Upward searches start from LUB and downward ones from GLB; bSkipOne steps one
             // further so that a sample exactly at ulTime is passed over.
             int nIndex = bSearchUp ? traceBuffer.LUB(ulTime) : traceBuffer.GLB(ulTime);
-            if (bSkipOne)
+            if (bSkipOne && nIndex >= 0 && nIndex < traceBuffer.SampleCount && traceBuffer.Samples[nIndex].TimeStamp == ulTime)
             {
                 nIndex = bSearchUp ? nIndex + 1 : nIndex - 1;
             }
