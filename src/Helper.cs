@@ -129,7 +129,7 @@ namespace PELTELOR.ElreVia.Trace
 				// These two enum names differ from their type keywords, so they are mapped by
 				// hand; every other TypeClass name is parsed as the keyword.
 				case TypeClass.Timestamp:
-					stTC = "DATA_AND_TIME";
+					stTC = "DATE_AND_TIME";
 					break;
 				case TypeClass.Timeofday:
 					stTC = "TIME_OF_DAY";
@@ -428,7 +428,7 @@ namespace PELTELOR.ElreVia.Trace
 				IIECExprInfo expInfo = GetExprInfoPre(moTrace.ParentObjectGuid, v.stVariableName);
 				// Expressions are resolved in the parent of the trace object, which is taken to be
 				// the application.
-				return expInfo != null ? (uint)Helper.CompiledType(expInfo.Type).Size(null) : 0;
+				return expInfo != null ? Helper.GetTypeSize(expInfo.Type) : 0;
 			}
 		}
 
