@@ -295,10 +295,10 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
             // target takes the dropped-on signal's own slot rather than the slot after it.
             if (iTargetParentNodeIndex == iSourceParentNodeIndex
                 && -1 != iSourceParentNodeIndex
-                && null != signalNode)
+                && (null != signalNode || targetNode is DiagramNode))
             {
                 iSourceIndex = sid.iChildNodeIndex;
-                iTargetIndex = signalNode.Parent.GetIndex(signalNode);
+                iTargetIndex = (null != signalNode) ? signalNode.Parent.GetIndex(signalNode) : 0;
             }
             _owningSignalPane.OnMoveSignalRequested(iSourceIndex, iTargetIndex, iSourceParentNodeIndex, iTargetParentNodeIndex, false);
         }

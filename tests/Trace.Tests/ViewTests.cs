@@ -78,17 +78,16 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				Tree.GetViewNode(Node(stVariable)).Selected = true;
 			}
 
-			/// <summary>Drops the signal of stVariable with Ctrl held on the row of target.</summary>
-			public void DropWithCtrl(string stVariable, ITreeTableNode target)
+			/// <summary>Drops the signal node on the row of target, with Ctrl held (a copy) or without (a move).</summary>
+			public void Drop(SignalPane.SignalNode sn, ITreeTableNode target, bool bCtrl)
 			{
 				IntPtr hTree = Tree.Handle;
-				SignalPane.SignalNode sn = Node(stVariable);
 				var dragged = new SignalPane.DragAndDropSignalId(Host.TraceGuid, sn.Signal, sn.SignalIndex, Tree.Model.Sentinel.GetIndex(sn.Parent), sn.Parent.GetIndex(sn));
 				Tree.GetViewNode(target).EnsureVisible();
 				Rectangle rcTarget = Tree.GetViewNode(target).GetBounds(0, CellBoundsPortion.Cell);
 				Point ptTarget = Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
-				Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), 8, ptTarget.X, ptTarget.Y,
-					DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Copy));
+				Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), bCtrl ? 8 : 0, ptTarget.X, ptTarget.Y,
+					DragDropEffects.Copy | DragDropEffects.Move, bCtrl ? DragDropEffects.Copy : DragDropEffects.Move));
 			}
 
 			public string[] DiagramVariables(int iDiagram = 0)
@@ -470,7 +469,7 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			using (var s = new Session())
 			{
 				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
-				s.DropWithCtrl("GVL.rSine", s.Tree.Model.Sentinel.GetChild(0));
+				s.Drop(s.Node("GVL.rSine"), s.Tree.Model.Sentinel.GetChild(0), true);
 
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.DiagramVariables(0).OrderBy(st => st));
 				Assert.Equal(new[] { "GVL.rSine" }, s.DiagramVariables(1));
@@ -484,9 +483,26 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			{
 				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
 				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("GVL.bRunning"), 0, -9999, -9999, DragDropEffects.Copy, DragDropEffects.Copy));
-				s.DropWithCtrl("GVL.iCounter", s.Node("GVL.bRunning"));
+				s.Drop(s.Node("GVL.iCounter"), s.Node("GVL.bRunning"), true);
 
 				Assert.Equal(new[] { "GVL.bRunning", "GVL.iCounter" }, s.DiagramVariables(2).OrderBy(st => st));
+			}
+		}
+
+		[Fact]
+		public void SignalDroppedOnTheHeaderOfItsOwnDiagramMovesToTheTop()
+		{
+			using (var s = new Session())
+			{
+				Func<string[]> secondDiagram = () => ((SignalPane.DiagramNode)s.Tree.Model.Sentinel.GetChild(1)).Children
+					.Cast<SignalPane.SignalNode>().Select(sn => sn.Signal.VariableName).ToArray();
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Drop(s.Node("GVL.iCounter"), s.Node("GVL.rSine"), false);
+				Assert.Equal(new[] { "GVL.rSine", "GVL.iCounter" }, secondDiagram());
+
+				s.Drop(s.Node("GVL.iCounter"), s.Tree.Model.Sentinel.GetChild(1), false);
+
+				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, secondDiagram());
 			}
 		}
 
