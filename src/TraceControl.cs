@@ -259,6 +259,18 @@ namespace PELTELOR.ElreVia.Trace
                 // line is tried again at the top of the next page.
                 if (nHeight < 0)
                 {
+                    // A line taller than a whole page is drawn clipped to this page and skipped past.
+                    if (nConsumedHeight == 0)
+                    {
+                        GraphicsState state = _g.Save();
+                        _g.IntersectClip(ctx.ThisPageRect);
+                        rectLine.Height = int.MaxValue - nY;
+                        tpTracePrintLine.Print(_g, rectLine, _font, _brush);
+                        _g.Restore(state);
+                        _nCurrentLine++;
+                        nConsumedHeight = ctx.ThisPageRect.Height;
+                        return _nCurrentLine < _alTracePrintLines.Count;
+                    }
                     return true;
                 }
 
@@ -355,8 +367,6 @@ namespace PELTELOR.ElreVia.Trace
             TraceRec tr = this._trace.Record;
             var trDesc = tr.Record; // ITraceRecord reference
 
-            nConsumedHeight = _rectPage.Height;
-
             // Moves the origin to the printable area, so everything below draws from (0,0) in page
             // coordinates.
             ctx.Graphics.TranslateTransform(ctx.ThisPageRect.Left, (float)ctx.ThisPageRect.Top);
@@ -365,6 +375,8 @@ namespace PELTELOR.ElreVia.Trace
                                       0,
                                       ctx.ThisPageRect.Width,
                                       ctx.ThisPageRect.Height);
+
+            nConsumedHeight = _rectPage.Height;
 
             // Measures a sample with ascenders, descenders and a bar to get one full line height
             // for the fixed-step text blocks.
