@@ -82,11 +82,12 @@ namespace PELTELOR.ElreVia.Trace
 
         internal int IndexOfSignalReference(TraceSignal signal)
         {
-            for (int i = 0; i < _referencedVars.Count; i++)
+            TraceObject.ITraceDiagramVariableCollection tdvCol = Diagram.Variables;
+            for (int i = 0; i < tdvCol.Count; i++)
             {
-                // ElementAt on a HashSet follows enumeration order, which need not match the
-                // diagram's variable order.
-                if (_referencedVars.ElementAt(i) == signal.guid)
+                // The index follows the diagram's variable order, as used by InsertReference
+                // and ReorderReference.
+                if (tdvCol[i].RelatedVariableIdentification == signal.guid)
                 {
                     return i;
                 }
