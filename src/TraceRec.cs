@@ -224,15 +224,15 @@ namespace PELTELOR.ElreVia.Trace
                 {
                     if (traceSig.guid == tv.guid)
                     {
-                        samples = traceSig.Buffer.Samples;
+                        samples = (IList<TraceSample>)Fun.Map(tsample => AdaptSample(tsample, MicroSeconds, src.bMicroSeconds), traceSig.Buffer.Samples);
                         break;
                     }
                 }
                 TraceSignal newSignal;
                 if (samples != null)
                 {
-                    // Samples are taken over as they are, with no rescaling, even when src has a
-                    // different resolution.
+                    // Samples are taken over with their timestamps rescaled to the resolution of
+                    // src.
                     newSignal = new TraceSignal(tv, uiBufferSize, src.bMicroSeconds, samples);
                 }
                 else
