@@ -504,6 +504,7 @@ namespace PELTELOR.ElreVia.Trace
             tmi.usArea = UInt16.MaxValue;
             tmi.uiSize = UInt32.MaxValue;
             tmi.afAddressFlags = AddressFlags.None;
+            tmi.nBitOffset = -1;
             ParamLoc pr = ParamLoc.Parse(stVariable);
             if (pr != null)
                 return FillParamInfo(tmi, pr);
