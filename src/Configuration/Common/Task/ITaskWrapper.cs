@@ -1,103 +1,26 @@
-using System;
-using PELTELOR.ElreVia.TaskConfig;		
 namespace PELTELOR.ElreVia.Trace.Configuration.Common.Task
 {
-	internal sealed class SystemTasktWrapper : ITaskWrapper
-	{
-		private readonly string _stSystemTask;
-		internal SystemTasktWrapper(string stSystemTask)	
-		{
-			_stSystemTask = stSystemTask;
-		}
+    using System;
 
-		#region ITaskWrapper Members
-		public string Name
-		{
-			get
-			{
-				return _stSystemTask;
-			}
-		}
-		/// <summary>
-		/// A system task has only a name, so its cycle time is looked up by name without a task
-		/// object.
-		/// </summary>
-		public ulong? GetTaskCycleTimeMicros(int iProjectHandle, Guid gdApplication)
-		{
-			return ConfH.TaskIntervalMicros(iProjectHandle, gdApplication, _stSystemTask, null);
-		}
-		/// <summary>
-		/// A wrapper built from just a name always reports itself as valid.
-		/// </summary>
-		public bool Valid
-		{
-			get
-			{
-				return true;
-			}
-		}
-		#endregion
-	}
+    /// <summary>
+    /// Wraps a task that a recording can be bound to.
+    /// </summary>
+    public interface ITaskWrapper
+    {
+        /// <summary>
+        /// Display name of the task.
+        /// </summary>
+        string Name { get; }
 
-	internal sealed class TaskObjectWrapper : ITaskWrapper
-	{
-		private readonly ITaskObject _taskObject;
-		internal TaskObjectWrapper(ITaskObject taskObject)
-		{
-			_taskObject = taskObject;
-		}
+        /// <summary>
+        /// Cycle time in microseconds for the given project and application, or null when it cannot
+        /// be found.
+        /// </summary>
+        ulong? GetTaskCycleTimeMicros(int iProjectHandle, Guid gdApplication);
 
-		#region ITaskWrapper Members
-		public string Name
-		{
-			get
-			{
-				return _taskObject.MetaObject.Name;
-			}
-		}
-		public ulong? GetTaskCycleTimeMicros(int iProjectHandle, Guid gdApplication)
-		{
-			return APEnvironment.TraceConfigurationUtilities.TaskCycleTimeMicros2(iProjectHandle, gdApplication, this.Name, _taskObject);
-		}
-		public bool Valid
-		{
-			get
-			{
-				// Name reads through MetaObject, so check Valid before reading Name.
-				return (null != _taskObject.MetaObject); 
-			}
-		}
-		#endregion
-	}
-
-	internal sealed class TaskWrapperFactory
-	{	
-		private static TaskWrapperFactory s_Instance;
-		internal static TaskWrapperFactory Instance
-		{
-			get
-			{
-				// The instance is created lazily on first use with no locking.
-				if(null == s_Instance)
-				{
-					s_Instance = new TaskWrapperFactory();
-				}
-				return s_Instance;
-			}
-		}
-		
-		private TaskWrapperFactory()
-		{
-		}
-		
-		internal ITaskWrapper CreateInstance(ITaskObject taskObject)
-		{
-			return new TaskObjectWrapper(taskObject);
-		}
-		
-		internal ITaskWrapper CreateInstance(string stSystemTask)
-		{
-			return new SystemTasktWrapper(stSystemTask);
-		}
-	}
+        /// <summary>
+        /// False when the wrapped task can no longer be used.
+        /// </summary>
+        bool Valid { get; }
+    }
 }
