@@ -554,7 +554,7 @@ namespace PELTELOR.ElreVia.Trace
                     tmi.afAddressFlags = AddressFlags.TraceFunction;
                     // A bit offset of -1 means the value is not a bit access.
                     tmi.nBitOffset = -1;
-                    //see ELREVIA-58783: unwrap type until a non derived type is found
+                    // unwrap type until a non derived type is found
                     if (expr.Type.Class == TypeClass.DERIVED)
                     {
                         tmi.tcTypeClass = expr.Type.BaseType.Class;
@@ -595,7 +595,7 @@ namespace PELTELOR.ElreVia.Trace
             {
                 tmi5.TypeClassOrg = type.Class;
             }
-            //see ELREVIA-58783: unwrap type until a non derived type is found
+            // unwrap type until a non derived type is found
             tmi.tcTypeClass = type.Class == TypeClass.DERIVED ? type.BaseType.Class : type.Class;
 
             // Devices with MonitorService2 get byte code built by the tool in place of a raw
@@ -617,7 +617,7 @@ namespace PELTELOR.ElreVia.Trace
 
             uint monitoring2ByteCodeSize;
             string strErr;
-            //ELREVIA-58783: create monitoring service that reads only plain values (at least what we understand)
+            // create monitoring service that reads only plain values (at least what we understand)
             IList<byte> list = _onlineDevice15.CreateMonitoring2ReadByteCode2(ai, out monitoring2ByteCodeSize, out strErr);
             // An empty byte-code list means the expression could not be compiled; strErr carries
             // the reason.
@@ -713,7 +713,7 @@ namespace PELTELOR.ElreVia.Trace
                 if (aa.BitOffset != 0xff)
                 {
                     tmi.nBitOffset = aa.BitOffset;
-                    // #21706 potentially the size has been modified
+                    // potentially the size has been modified
                     tmi.uiSize = (uint) type.BaseType.Size(scope);
                 }
                 else if (nBitOffsetOrg != -1)

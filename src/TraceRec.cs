@@ -366,7 +366,7 @@ namespace PELTELOR.ElreVia.Trace
             }
         }
 
-        #region BUG 86578
+        #region Trigger level
 
         /// <summary>
         /// Gets or sets the trigger value
