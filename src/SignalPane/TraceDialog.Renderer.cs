@@ -361,8 +361,8 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
         {
             TreeTableView view = node?.View;
             DiagramNode diagramNode = view?.GetModelNode(node) as DiagramNode;
-            // diagramNode and diag can be null here; IsDiagramHidden and IsDiagramEmpty
-            // dereference them without checking.
+            // diagramNode and diag can be null here; IsDiagramHidden and IsDiagramEmpty then count
+            // the diagram as visible and not empty.
             if (IsDiagramHidden(diagramNode) || IsDiagramEmpty(diagramNode))
             {
                 return FontStyle.Italic;
