@@ -108,12 +108,13 @@ namespace PELTELOR.ElreVia.Trace
                 TraceRec trClone = CloneTraceRec(tsToCopy, bDiagramsHidden, out tsNew);
             
                 // Without a diagram, idxDst is the position in the signal list. With one, the
-                // signal is appended and idxDst is used only as its position inside the diagram.
+                // signal is appended and idxDst is its position inside the diagram; a diagram
+                // created above is empty and gets the signal at 0.
                 if (null == theNewlyAddedOrUsedDiagram)
                     trClone.Signals.Insert(idxDst, tsNew);
                 else
                     trClone.Signals.Add(tsNew);
-                InsertVariableIntoDiagram(trClone, tsNew, idxDst, theNewlyAddedOrUsedDiagram);
+                InsertVariableIntoDiagram(trClone, tsNew, theNewlyAddedOrUsedDiagram == diagram ? idxDst : 0, theNewlyAddedOrUsedDiagram);
                 // The newly created diagram is looked up in the record cloned after it was
                 // applied. If it is not found, idx is -1.
                 int idx = trClone.Record.Diagrams.IndexOf(theNewlyAddedOrUsedDiagram);

@@ -153,6 +153,10 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
 					var diagram = payload as ITraceDiagram;
 					if (diagram != null)
 					{
+						// The in-memory signals go with the diagram only when the clipboard holds
+						// this instance's copy; otherwise the diagram comes without them.
+						if (m_additionalClipboardData == null || traceClipboardData.GetDataGuid() != m_additionalClipboardData.DataGuid)
+							m_additionalClipboardData = new AdditionalClipboardData();
 						return diagram;
 					}
 				}

@@ -418,7 +418,7 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
                 else if (targetNode is SignalNode node)
                 {
                     dgrNew = (node.Parent as DiagramNode)?.TraceDiagram;
-                    ++iTargetIndex;
+                    iTargetIndex = node.Parent.GetIndex(node) + 1;
                 }
 
                 string stExp = DropAppPrefix(ExpressionFromDragData(e));

@@ -732,33 +732,7 @@ namespace PELTELOR.ElreVia.Trace.SignalPane
                 // Computed before the removal: true when the selected row has no following
                 // sibling.
                 bLastSignalRemoved = null != vnd && null == vnd.NextNode;
-                TreeTableViewNode vndToSelectAfterDelete;
-                // In cursor mode a signal takes two adjacent rows, a SignalNode followed by
-                // another ISignalNode. Whichever row is selected, its partner is removed too and
-                // the selection moves to the row after the pair.
-                if (m_bCursorMode)
-                {
-                    TreeTableViewNode vndRemoved;
-                    if (sn is SignalNode)
-                    {
-                        vndRemoved = vnd.NextNode;
-                        vndToSelectAfterDelete = vndRemoved?.NextNode;
-                    }
-                    else
-                    {
-                        vndRemoved = vnd.PrevNode;
-                        vndToSelectAfterDelete = vnd.NextNode;
-                    }
-
-                    if (null != vndRemoved)
-                    {
-                        m_model.RemoveRootNode(m_ttv.GetModelNode(vndRemoved));
-                    }
-                }
-                else
-                {
-                    vndToSelectAfterDelete = DetermineViewNodeToSelectAfterRemoveVariable(vnd);
-                }
+                TreeTableViewNode vndToSelectAfterDelete = DetermineViewNodeToSelectAfterRemoveVariable(vnd);
 
                 m_model.RemoveRootNode(sn);
 

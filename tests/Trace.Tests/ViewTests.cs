@@ -81,12 +81,18 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			/// <summary>Drops the signal node on the row of target, with Ctrl held (a copy) or without (a move).</summary>
 			public void Drop(SignalPane.SignalNode sn, ITreeTableNode target, bool bCtrl)
 			{
-				IntPtr hTree = Tree.Handle;
 				var dragged = new SignalPane.DragAndDropSignalId(Host.TraceGuid, sn.Signal, sn.SignalIndex, Tree.Model.Sentinel.GetIndex(sn.Parent), sn.Parent.GetIndex(sn));
+				Drop(new DataObject("AP_Trace_SignalNode_Id", dragged), target, bCtrl);
+			}
+
+			/// <summary>Drops the data on the row of target, with Ctrl held (a copy) or without (a move).</summary>
+			public void Drop(DataObject data, ITreeTableNode target, bool bCtrl)
+			{
+				IntPtr hTree = Tree.Handle;
 				Tree.GetViewNode(target).EnsureVisible();
 				Rectangle rcTarget = Tree.GetViewNode(target).GetBounds(0, CellBoundsPortion.Cell);
 				Point ptTarget = Tree.PointToScreen(new Point(rcTarget.Left + 5, rcTarget.Top + rcTarget.Height / 2));
-				Pane.OnDragDropTest(new DragEventArgs(new DataObject("AP_Trace_SignalNode_Id", dragged), bCtrl ? 8 : 0, ptTarget.X, ptTarget.Y,
+				Pane.OnDragDropTest(new DragEventArgs(data, bCtrl ? 8 : 0, ptTarget.X, ptTarget.Y,
 					DragDropEffects.Copy | DragDropEffects.Move, bCtrl ? DragDropEffects.Copy : DragDropEffects.Move));
 			}
 
@@ -503,6 +509,66 @@ namespace PELTELOR.ElreVia.Trace.Tests
 				s.Drop(s.Node("GVL.iCounter"), s.Tree.Model.Sentinel.GetChild(1), false);
 
 				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, secondDiagram());
+			}
+		}
+
+		[Fact]
+		public void WithHiddenDiagramsAPastedSignalGetsANewDiagramAndADroppedExpressionGoesAfterTheRowInItsDiagram()
+		{
+			using (var s = new Session())
+			{
+				UserProjectOptions.ToggleHideDiagrams(Session.Host.TraceGuid);
+				try
+				{
+					s.Editor.ConfigChanged();
+					s.Select("GVL.iCounter");
+					s.Editor.CopySignal();
+					s.Editor.PasteSignal();
+					Assert.Equal(new[] { "GVL.iCounter" }, s.DiagramVariables(1));
+
+					SignalPane.SignalNode pasted = s.Nodes.Last();
+					s.Drop(new DataObject("GVL.bRunning"), pasted, false);
+					Assert.Equal(new[] { "GVL.iCounter", "GVL.bRunning" }, s.DiagramVariables(1));
+				}
+				finally
+				{
+					UserProjectOptions.ToggleHideDiagrams(Session.Host.TraceGuid);
+				}
+			}
+		}
+
+		[Fact]
+		public void DiagramCopiedInAnotherEditorIsPastedWithoutThisPanesSignals()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				s.Select("GVL.iCounter");
+				s.Editor.CopySignal();
+				using (TraceEditor other = TraceEditorTests.OpenSampleTrace())
+				{
+					var tree = (TreeTableView)TraceEditorTests.SignalPaneOf(other).ViewControl;
+					tree.GetViewNode(tree.Model.Sentinel.GetChild(1)).Selected = true;
+					other.CopySignal();
+				}
+				s.Editor.PasteSignal();
+
+				Assert.Equal(3, s.Editor.Record.Diagrams.Count());
+				Assert.Equal(new[] { "GVL.iCounter", "GVL.rSine" }, s.Editor.Record.Signals.Select(ts => ts.VariableName));
+			}
+		}
+
+		[Fact]
+		public void DeleteWithACursorShownSelectsTheNextSignal()
+		{
+			using (var s = new Session())
+			{
+				s.Pane.OnDragDropTest(new DragEventArgs(new DataObject("GVL.bRunning"), 0, -9999, -9999, DragDropEffects.Copy, DragDropEffects.Copy));
+				s.Editor.AddFCursor();
+				s.Select("GVL.iCounter");
+				s.Editor.DeleteSignal();
+
+				Assert.Equal("GVL.rSine", ((SignalPane.SignalNode)s.Tree.GetModelNode(s.Tree.SelectedNodes.Single())).Signal.VariableName);
 			}
 		}
 
