@@ -56,11 +56,12 @@ namespace PELTELOR.ElreVia.Trace
 		}
       
 		/// <summary>
-		/// Only the timestamp unit is restored from the flags; AutoStart and TriggerCondition are
-		/// not read back.
+		/// The timestamp unit and AutoStart are restored from the flags; TriggerCondition is not
+		/// read back, since it follows from the condition text.
 		/// </summary>
 		public static void SetPropertiesAccordingPacketFlags(ITraceRecord tr)
 		{
+			tr.bAutostart = (tr.pfPacketFlags & PacketFlags.AutoStart) != 0;
 			if((tr.pfPacketFlags & PacketFlags.TwinCAT) != 0)
 			{
 				tr.bMicroSeconds = true;

@@ -111,6 +111,21 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void CsvLoadKeepsAutostart()
+		{
+			TraceEditor editor = OpenActiveSampleTrace();
+			editor.Record.Autostart = true;
+			string stFile = Path.Combine(m_stDir, "autostart.csv");
+			new SaveTrace().ExecuteBatch(new[] { stFile });
+			editor.Record.Autostart = false;
+
+			new LoadTrace().ExecuteBatch(new[] { stFile });
+
+			Assert.True(OpenActiveSampleTrace().Record.Autostart);
+			Assert.True(SampleTraceObject().Record.bAutostart);
+		}
+
+		[Fact]
 		public void LoadingAFileThatIsNoTraceShowsTheError()
 		{
 			TraceEditor editor = OpenActiveSampleTrace();
