@@ -193,8 +193,7 @@ namespace PELTELOR.ElreVia.Trace {
             }
 
             foreach (TraceSample sample in ts.Buffer.Samples) {
-                // The timestamp is cast to uint before being written.
-                WriteLine("; " + UintToDecStr((uint) sample.TimeStamp), ValueConverter(sample.Value));
+                WriteLine("; " + sample.TimeStamp.ToString(NumberFormatInfo.InvariantInfo), ValueConverter(sample.Value));
             }
         }
 

@@ -126,6 +126,19 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void CsvKeepsMicrosecondTimestampsPast32Bits()
+		{
+			TraceEditor editor = OpenActiveSampleTrace();
+			editor.Record.Signals[0].Buffer.AddSample(new TraceSample(5000000000UL, 7));
+			string stFile = Path.Combine(m_stDir, "long.csv");
+			editor.SaveTrace(stFile);
+
+			Assert.Contains("; 5000000000; 7", File.ReadAllLines(stFile));
+			Assert.True(editor.LoadTrace(stFile, out string stError), stError);
+			Assert.Equal(5000000000UL, editor.Record.Signals[0].Buffer.NewestTimeStamp);
+		}
+
+		[Fact]
 		public void LoadingAFileThatIsNoTraceShowsTheError()
 		{
 			TraceEditor editor = OpenActiveSampleTrace();
