@@ -238,6 +238,28 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void TimeAxisTickDistanceKeepsItsDurationWhenTheResolutionChanges()
+		{
+			using (var s = new Session())
+			{
+				var record = Field<RecordSettingsControlController>(s.Controller, "_recordSettingsControlController");
+				record.ResolutionChanged(EResolution.Milli);
+				s.Select(EditorPosition.Diagrams, (ITraceNode)Field<TracePresentationTreeTableModel>(s.Controller, "_tracePresentationTreeTableModel").Sentinel.GetChild(0));
+				var axis = Field<AxisSettingsControlController>(s.Controller, "_timeAxisSettingsControlController");
+				axis.DisplayModeChanged(EAxisScaleMode.Absolute);
+				axis.FixedSpacingChanged(true);
+				axis.MaximumValueChanged("0", "T#1s");
+				axis.TickMarkDistanceChanged("T#100ms");
+				record.ResolutionChanged(EResolution.Micro);
+
+				s.Ok();
+				// Stored in µs like the limits, and the plot counts time in µs: major ticks 100 ms apart.
+				Assert.Equal(100000, s.Editor.Record.TimeAxis.TickMarkFixedDistance);
+				Assert.Equal(100000, s.Editor.Record.TAxisConfig.dTickMarkFixedDistance);
+			}
+		}
+
+		[Fact]
 		public void PastedVariablesAndDiagramsGetIdentitiesOfTheirOwn()
 		{
 			using (var s = new Session())

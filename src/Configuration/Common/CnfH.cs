@@ -39,16 +39,16 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance
 			// Hard cast: axis settings that do not implement IAxisSettings2 throw
 			// InvalidCastException.
 			IAxisSettings2 ac2 = (IAxisSettings2)ac;
-			// The X fixed tick distance is multiplied by 1000, so 5 becomes 5000; Y passes
-			// unchanged. Minor grid lines use the grid colour with luminance changed by 3.0. Major
-			// ticks are 8 long and minor ticks 5.
+			// The X fixed tick distance is scaled like the axis limits, so 5 becomes 5000 unless
+			// in microseconds; Y passes unchanged. Minor grid lines use the grid colour with
+			// luminance changed by 3.0. Major ticks are 8 long and minor ticks 5.
 			PlotAxisConfig ret = new PlotAxisConfig(type)
 			{
 				bDrawDescription = ac.DrawDescription,
 				bLabelMajorTickMarks = true,
 				colLabel = ac.Color,
 				dTickMarkBaseDistance = 1.0,	//ignored for given factors
-				dTickMarkFixedDistance = ac2.TickMarkFixedDistance * ((type == PlotAxisConfig.EType.X) ? 1000 : 1),
+				dTickMarkFixedDistance = ac2.TickMarkFixedDistance * ScaleFactorFor(type == PlotAxisConfig.EType.X, bMicroSeconds),
 				iTickMarkFixedSubdivisions = ac2.TickMarkFixedSubdivisions,
 				stDescription = ac.Description,
 				fntLabel = FontDesc2Config(ac.Font),

@@ -628,11 +628,12 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
     /// <param name="eResolution">The new resolution.</param>
     public void ResolutionChanged(EResolution eResolution)
     {
-      // recalculate min, max & range, if user enables or disables microseconds resolution
+      // recalculate min, max, range & tick distance, if user enables or disables microseconds resolution
       var ta = _traceRecordWorkingCopy.TimeAxis;
       // The old range is captured before the switch so it can be rescaled. The axis values are
-      // kept in the record's unit, so Micro multiplies min, max and range by 1000 and Milli divides
-      // them, for example a range of 5 becomes 5000 or 0.005. Any other value changes nothing.
+      // kept in the record's unit, so Micro multiplies min, max, range and tick distance by 1000
+      // and Milli divides them, for example a range of 5 becomes 5000 or 0.005. Any other value
+      // changes nothing.
       var dMiRe = ta.Range;
 
       switch (eResolution)
@@ -642,6 +643,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
           ta.MinVal *= 1000;
           ta.MaxVal *= 1000;
           ta.Range = dMiRe * 1000.0;
+          ta.TickMarkFixedDistance *= 1000;
           break;
 
         case EResolution.Milli:
@@ -649,6 +651,7 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Record
           ta.MinVal /= 1000;
           ta.MaxVal /= 1000;
           ta.Range = dMiRe / 1000.0;
+          ta.TickMarkFixedDistance /= 1000;
           break;
       }
 
