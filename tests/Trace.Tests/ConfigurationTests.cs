@@ -260,6 +260,30 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void FixedSpacingRechecksTheTicksAndTooManySubdivisionsAreNotTaken()
+		{
+			using (var s = new Session())
+			{
+				s.Select(EditorPosition.Diagrams, (ITraceNode)s.DiagramNodes[0].GetChild(0));
+				var axis = Field<AxisSettingsControlController>(s.Controller, "_yAxisSettingsControlController");
+				var control = Field<AxisSettingsControl>(s.ConfigEditor, "_yAxisSettingsControl");
+				var errors = Field<ErrorProvider>(control, "_errorProvider");
+				Control distance = Field<TextBox>(control, "_textBoxTickMarkDistance");
+				axis.DisplayModeChanged(EAxisScaleMode.Absolute);
+				axis.MaximumValueChanged("0", "100");
+
+				// The stored distance 1 gives 100 ticks over 0..100.
+				axis.FixedSpacingChanged(true);
+				Assert.Equal(Strings.ErrTickMarkDistanceTooSmall, errors.GetError(distance));
+				axis.TickMarkSubdivisionsChanged("50");
+				Assert.Equal(1, ((IAxisSettings2)s.Record.Diagrams[0].Appearance.YAxisDefault).TickMarkFixedSubdivisions);
+
+				axis.FixedSpacingChanged(false);
+				Assert.Equal(string.Empty, errors.GetError(distance));
+			}
+		}
+
+		[Fact]
 		public void PastedVariablesAndDiagramsGetIdentitiesOfTheirOwn()
 		{
 			using (var s = new Session())

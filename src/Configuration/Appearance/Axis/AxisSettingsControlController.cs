@@ -188,8 +188,11 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
         {
             _axisSettingsWorkingCopy.TickMarkFixedSpacing = bFixedSpacing;
             // Enabling of the distance and subdivision fields depends on fixed spacing, so
-            // accessibility is recomputed.
+            // accessibility is recomputed and the tick checks, skipped without it, are rerun.
             AdjustAccessibility(_axisSettingsWorkingCopy.Mode);
+            //update display
+            TickMarkDistanceChanged(_stTickMarkDistance);
+            CheckTickMarkSubdivisions(_axisSettingsWorkingCopy.TickMarkFixedSubdivisions);
         }
 
         public void TickMarkDistanceChanged(string stDistance)
@@ -205,12 +208,10 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Appearance.Axis
 
         public void TickMarkSubdivisionsChanged(string stCountSubdivisions)
         {
-            // Starts at 1; if parsing fails TryParse sets it to 0, which the guard below rejects.
+            // Starts at 1; only a count the check accepts (1 to 10) is stored, so invalid input
+            // keeps the previous count.
             int iCountSubdivisions = 1;
-            CheckTickMarkSubdivisions(stCountSubdivisions, ref iCountSubdivisions);
-            // Values above 10 still pass this guard even though the check reports them as too
-            // many.
-            if (0 < iCountSubdivisions)
+            if (CheckTickMarkSubdivisions(stCountSubdivisions, ref iCountSubdivisions))
                 _axisSettingsWorkingCopy.TickMarkFixedSubdivisions = iCountSubdivisions;
         }
 
