@@ -250,12 +250,12 @@ namespace PELTELOR.ElreVia.Trace.Configuration
             // with the stored axis controllers.
             timeAxisSettingsControlController.PreviewRequired += OnPreviewRequired;
             yAxisSettingsControlController.PreviewRequired += OnPreviewRequired;
-            _traceRecordOriginal = traceRecordOriginal;
+            // The original field keeps a clone of the record as it was passed in, so SaveChanges
+            // sees what the dialog changed; the working-copy field is the caller's record itself.
+            _traceRecordOriginal = (ITraceRecord6)traceRecordOriginal.Clone();
             _traceEditor = traceEditor;
             _editAction = editAction;
-            // The working-copy field and the original field refer to the same record object passed
-            // in by the caller.
-            _traceRecordWorkingCopy = _traceRecordOriginal;
+            _traceRecordWorkingCopy = traceRecordOriginal;
             // The generator is only constructed here. It is filled with the existing diagrams in
             // Initialize, before any new diagram name is requested.
             _diagramUniqueIdGenerator = new DiagramUniqueIdGenerator();

@@ -284,6 +284,20 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void OkWithVisuCodeTickedLoadsTheTraceManagerLibrary()
+		{
+			using (var s = new Session())
+			{
+				// The host stand-in needs no trace POU and hides the checkbox: ticked through its controller.
+				Field<RecordSettingsControlController>(s.Controller, "_recordSettingsControlController").GenerateVisuCodeChanged(true);
+				s.Ok();
+
+				var loader = (LibManObject.LibraryLoader)APEnvironment.LibraryLoader;
+				Assert.Contains(loader.GetLibraries(s.Editor.MetaObject.ProjectHandle, s.Editor.MetaObject.ParentObjectGuid), l => l.PlaceholderName == "TraceManager");
+			}
+		}
+
+		[Fact]
 		public void PastedVariablesAndDiagramsGetIdentitiesOfTheirOwn()
 		{
 			using (var s = new Session())
