@@ -798,11 +798,15 @@ namespace PELTELOR.ElreVia.Trace.Configuration
 
                 if (0 < iCountSelectedNodes)
                 {
-                    // A selection in the record tree clears the diagram tree, but a selection in
-                    // the diagram tree leaves the record tree as it is.
+                    // A selection in either tree clears the other, so a click on a node still
+                    // highlighted there selects it again.
                     if (this._treeTableView == treeTableView)
                     {
                         this._treeTableViewDiagrams.DeselectAll();
+                    }
+                    else
+                    {
+                        this._treeTableView.DeselectAll();
                     }
 
                     List<ITraceNode> modelNodes = new List<ITraceNode>();

@@ -298,6 +298,20 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void AVariableStillHighlightedAfterADiagramCanBeSelectedAgain()
+		{
+			using (var s = new Session())
+			{
+				ITreeTableNode variable = s.RecordNode.GetChild(0);
+				s.Select(EditorPosition.TraceRecord, (ITraceNode)variable);
+				Field<TreeTableView>(s.ConfigEditor, "_treeTableViewDiagrams").GetViewNode(s.DiagramNodes[0]).Selected = true;
+				Field<TreeTableView>(s.ConfigEditor, "_treeTableView").GetViewNode(variable).Selected = true;
+
+				Assert.Same(Field<VariableSettingsControl>(s.ConfigEditor, "_variableSettingsControl"), Field<Panel>(s.ConfigEditor, "_panelSettings").Controls[0]);
+			}
+		}
+
+		[Fact]
 		public void PastedVariablesAndDiagramsGetIdentitiesOfTheirOwn()
 		{
 			using (var s = new Session())
