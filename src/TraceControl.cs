@@ -519,10 +519,11 @@ namespace PELTELOR.ElreVia.Trace
                 {
                     using (var tpen = new Pen(Color.Black, 2))
                     {
-                        // One vertical line per recorded trigger time, drawn on the time axis.
+                        // One vertical line per recorded trigger time, drawn on the microsecond
+                        // time axis, so milliseconds are multiplied by 1000.
                         foreach (var fTriggerTime in lTriggerTimeStampHistory)
                         {
-                            FPlotControl.DrawVLine(_g, 0, aT, tpen, fTriggerTime);
+                            FPlotControl.DrawVLine(_g, 0, aT, tpen, tr.MicroSeconds ? fTriggerTime : fTriggerTime * 1000);
                         }
                     }
                 }

@@ -598,6 +598,22 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			}
 		}
 
+		[Fact]
+		public void PrintOfAMillisecondTraceDrawsTheTriggerLineAtItsTimeOnTheMicrosecondAxis()
+		{
+			using (var s = new Session())
+			{
+				var szPage = new Size(827, 1169);
+				s.Editor.Record.MicroSeconds = false;
+				int[] before = PrintFirstPage(s.Editor, szPage, out bool bMorePages);
+				s.Editor.Record.Status.alTriggerTimeStampHistory = new List<ulong> { 500 };
+				int[] after = PrintFirstPage(s.Editor, szPage, out bMorePages);
+
+				// 500 ms of the 0..990 ms axis, which runs from x 190 to 777
+				Assert.InRange(Enumerable.Range(0, after.Length).Where(i => after[i] != before[i]).Average(i => i % szPage.Width), 470, 500);
+			}
+		}
+
 		#endregion
 	}
 }
