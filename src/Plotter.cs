@@ -567,9 +567,9 @@ namespace PELTELOR.ElreVia.Trace
                 }
                 else
                 {
-                    int iSelDiag = m_fplot.GetSelectedDiagram();
-                    // The fplot diagram index is compared against Record.Record.Diagrams, which
-                    // also counts hidden diagrams.
+                    // The fplot diagram index counts only shown diagrams. It is mapped to the
+                    // index in Record.Record.Diagrams, which also counts hidden diagrams.
+                    int iSelDiag = SkipHiddenDiagrams(m_fplot.GetSelectedDiagram());
                     if (0 <= iSelDiag && iSelDiag < Record.Record.Diagrams.Count)
                     {
                         ITraceDiagram iTraceDiagram = Record.Record.Diagrams[iSelDiag];
@@ -599,7 +599,7 @@ namespace PELTELOR.ElreVia.Trace
 
         internal int GetSelectedDiagram()
         {
-            return m_fplot.GetSelectedDiagram();
+            return SkipHiddenDiagrams(m_fplot.GetSelectedDiagram());
         }
 
         #endregion

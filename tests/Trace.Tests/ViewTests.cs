@@ -614,6 +614,26 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			}
 		}
 
+		[Fact]
+		public void WithTheFirstDiagramHiddenTheSelectedDiagramAndItsAutoFitOffRangeAreThoseOfTheShownOne()
+		{
+			using (var s = new Session())
+			{
+				new ConvertToMultiChannel().ExecuteBatch(NoArguments);
+				((SignalPane.DiagramNode)s.Tree.Model.Sentinel.GetChild(0)).ToggleDiagramAndChildrenVisibilityState();
+				s.Editor.RefillSignalPaneAndModifyObject();
+				IAxisSettings yAxis = s.Editor.Record.Record.Diagrams[1].Appearance.YAxisDefault;
+				yAxis.MinVal = 5;
+				yAxis.MaxVal = 50;
+				s.Editor.Plotter.FPlotControl.SelectDiagram(0);
+
+				Assert.Same(s.Editor.Record.Record.Diagrams[1], s.Editor.SelectedDiagram);
+				new AutoFitMenuCommand().ExecuteBatch(NoArguments);
+				var vs = (AxisViewSettings)s.Editor.Plotter.FPlotControl.GetYAxis(0).Config.tag;
+				Assert.Equal(new[] { 5.0, 50.0 }, new[] { vs.dTMin, vs.dTMax });
+			}
+		}
+
 		#endregion
 	}
 }
