@@ -649,11 +649,12 @@ namespace PELTELOR.ElreVia.Trace
             Pair<FCursor, FCursor> curs = GetCursorsSorted();
             if (curs.first == null)
                 return string.Empty;
-            string st = Strings.Time + CnfH.TimeToStr(curs.first.GetXValue(), 1);
+            Func<double, double, string> toStr = m_tr.MicroSeconds ? CnfH.LTimeToStr : (Func<double, double, string>)CnfH.TimeToStr;
+            string st = Strings.Time + toStr(curs.first.GetXValue(), 1);
             if (curs.second != null)
             {
-                st += "  " + Strings.Time + CnfH.TimeToStr(curs.second.GetXValue(), 1)
-                    + "  \u0394 " + CnfH.TimeToStr(curs.second.GetXValue() - curs.first.GetXValue(), 1);
+                st += "  " + Strings.Time + toStr(curs.second.GetXValue(), 1)
+                    + "  \u0394 " + toStr(curs.second.GetXValue() - curs.first.GetXValue(), 1);
             }
             return st;
         }

@@ -634,6 +634,20 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			}
 		}
 
+		[Fact]
+		public void CursorTimesOfAMicrosecondTraceAreShownInMicroseconds()
+		{
+			using (var s = new Session())
+			{
+				s.Editor.AddFCursor();
+				s.Editor.AddFCursor();
+				s.Editor.FCursors[0].MoveXValue(10000);
+				s.Editor.FCursors[1].MoveXValue(12500);
+
+				Assert.Equal(Strings.Time + "10ms  " + Strings.Time + "12ms500us  \u0394 2ms500us", s.Editor.GetCursorTimeString());
+			}
+		}
+
 		#endregion
 	}
 }
