@@ -631,14 +631,14 @@ namespace PELTELOR.ElreVia.Trace
           return FPlot.PlotConfig.ELineType.Straight;
         case 2:
         case 5:
-          return FPlot.PlotConfig.ELineType.Stair;
+          return FPlot.PlotConfig.ELineType.Dot;
         case 4:
         case 9:
         case 11:
-          return FPlot.PlotConfig.ELineType.Dot;
-        // Code 0 is Stair with no points; unknown codes fall back to Straight.
-        case 0:
           return FPlot.PlotConfig.ELineType.Stair;
+        // Code 0 is Dot with no points; unknown codes fall back to Straight.
+        case 0:
+          return FPlot.PlotConfig.ELineType.Dot;
         default:
           return FPlot.PlotConfig.ELineType.Straight;
       }
@@ -669,7 +669,7 @@ namespace PELTELOR.ElreVia.Trace
     /// </summary>
     public static int CvtToGraphType(FPlot.PlotConfig.ELineType lt, FPlot.PlotConfig.EPointType pt) {
       switch(lt) {
-        case FPlot.PlotConfig.ELineType.Stair:
+        case FPlot.PlotConfig.ELineType.Dot:
           switch(pt) {
             case FPlot.PlotConfig.EPointType.None:
               return 0;
@@ -691,7 +691,7 @@ namespace PELTELOR.ElreVia.Trace
           }
           Debug.Fail("Internal error");
           return 0;
-        case FPlot.PlotConfig.ELineType.Dot:
+        case FPlot.PlotConfig.ELineType.Stair:
           switch(pt) {
             case FPlot.PlotConfig.EPointType.None:
               return 9;

@@ -648,6 +648,22 @@ namespace PELTELOR.ElreVia.Trace.Tests
 			}
 		}
 
+		[Fact]
+		public void GraphTypeStepsDrawsAStairLineNoShorterThanTheStraightLine()
+		{
+			using (var s = new Session())
+			{
+				Func<int, int> bluePixels = nGraphType =>
+				{
+					s.Editor.Record.Signals[0].nGraphType = nGraphType;
+					return PrintFirstPage(s.Editor, new Size(827, 1169), out bool bMorePages).Count(p => (p & 0xFF) > 200 && (p >> 16 & 0xFF) < 128);
+				};
+
+				// 9 is Steps; 8, Lines, is its straight line, while dots would be far fewer pixels
+				Assert.True(bluePixels(9) > bluePixels(8));
+			}
+		}
+
 		#endregion
 	}
 }
