@@ -8,7 +8,7 @@ namespace PELTELOR.ElreVia.Trace
 	/// <summary>
 	/// The command implementation for auto fit mode in menu.
 	/// </summary>
-	[TypeGuid("{ABAAA310-DA09-42b9-8CD7-5581D0E31C5F}")]
+	[TypeGuid("{A820E44C-4D2F-45DA-A21E-C1ADD6805079}")]
 	[AssociatedOnlineHelpTopic("elrevia.chm::/_cds_cmd_trace_auto_fit.htm")]
 	[AssociatedOnlineHelpTopic("core.ITraceEditor.Trace.chm::/autofit.htm")]
 	public sealed class AutoFitMenuCommand : AbstractAutoFitCommand, IToggleCommand, ICommand

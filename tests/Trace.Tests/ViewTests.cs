@@ -217,6 +217,15 @@ namespace PELTELOR.ElreVia.Trace.Tests
 		}
 
 		[Fact]
+		public void EachCommandTheHostRegistersHasATypeGuidOfItsOwn()
+		{
+			var guids = typeof(AutoFit).Assembly.GetTypes()
+				.Where(t => typeof(Core.Commands.ICommand).IsAssignableFrom(t) && !t.IsAbstract)
+				.Select(t => Core.Components.TypeGuidAttribute.FromType(t)?.Guid).Where(g => g != null);
+			Assert.Empty(guids.GroupBy(g => g).Where(g => g.Count() > 1).Select(g => g.Key));
+		}
+
+		[Fact]
 		public void AddCursorTwiceGivesTwoCursorsWhoseSamplesAndDeltaTheSignalPaneShows()
 		{
 			using (var s = new Session())
