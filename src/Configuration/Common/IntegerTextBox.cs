@@ -44,13 +44,6 @@ namespace PELTELOR.ElreVia.Trace.Configuration.Common
 				bDone = (Keys.OemMinus == e.KeyCode) || (Keys.Subtract == e.KeyCode);
 			}
 
-			// While Caps Lock is on, every key is suppressed, including the editing and navigation
-			// keys accepted above.
-			if (bDone)
-			{
-				bDone = !Control.IsKeyLocked(Keys.Capital);
-			}
-
 			if (!bDone)
 			{
 				e.SuppressKeyPress = true;
